@@ -1,0 +1,17 @@
+namespace com.melmedex.ingress.commons.serializable { using System.Xml.Serialization; 
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.melmedex.com/ingress/commons/serializable")]
+public enum ReferenceDataBasicType {
+    
+    /// <remarks/>
+    CONTAINER,
+    
+    /// <remarks/>
+    FILE,
+    
+    /// <remarks/>
+    MODEL,
+}
+}

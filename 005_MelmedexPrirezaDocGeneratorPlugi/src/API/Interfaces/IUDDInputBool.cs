@@ -1,0 +1,7 @@
+namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.Interfaces
+{
+    public interface IUDDInputBool : IUDDInputData
+    {
+        bool Data();
+    }
+}
