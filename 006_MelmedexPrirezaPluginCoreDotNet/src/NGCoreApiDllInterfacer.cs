@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using Melmedex.Prireza.CoreDotNet;
 using Melmedex.Prireza.CoreDotNet.Util;
 
 namespace Melmedex.Prireza.PluginCoreDotNet

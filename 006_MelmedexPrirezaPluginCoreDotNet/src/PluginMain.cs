@@ -136,6 +136,7 @@ namespace Melmedex.Prireza.PluginCoreDotNet
         lock (_gAppDomainLock)
         {
           newAppDomain = AppDomain.CreateDomain(appDomainName);
+          newAppDomain.DoCallBack(() => Init(""));
           _gCreatedAppDomainMap[newAppDomain.Id] = newAppDomain;
           return newAppDomain.Id;
         }
@@ -296,7 +297,7 @@ namespace Melmedex.Prireza.PluginCoreDotNet
         }
       }
       else {
-        NGDesktop.Log("Internal error. RunScriptImpl called with a non python file",LogLevel.Error);
+        NGDesktop.LogError("Internal error. RunScriptImpl called with a non python file");
       }
       return false;
     }

@@ -21,7 +21,6 @@ using Microsoft.Scripting.Runtime;
 using Microsoft.Scripting.Utils;
 
 using Melmedex.Prireza.CoreDotNet.Collections;
-using Melmedex.Prireza.CoreDotNet.Data;
 using Melmedex.Prireza.CoreDotNet.Util;
 using Melmedex.Prireza.PluginCoreDotNet.Util;
 
@@ -215,7 +214,7 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting {
             }
             catch (Exception e) {
                 string fileInfo = null;
-                foreach (DynamicStackFrame dsf in ScriptingRuntimeHelpers.GetDynamicStackFrames(e)) {
+                foreach (DynamicStackFrame dsf in IronPython.Runtime.Operations.PythonOps.GetDynamicStackFrames(e)) {
                     if (dsf.GetFileName() == fileName) {
                         fileInfo = String.Format("In file \"{0}\", line {1:D}", fileName, dsf.GetFileLineNumber());
                         break;
@@ -391,12 +390,10 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting {
 
         private void CreateIronPythonEngine() {
             IDictionary<string, object> options = new Dictionary<string, object>();
-            options["DivisionOptions"] = PythonDivisionOptions.New;
             options["Debug"] = CheckForDebugMode();
             options["LightweightScopes"] = true;
             _scriptEngine = Python.CreateEngine(options);
             _pythonContext = (PythonContext)HostingHelpers.GetLanguageContext(_scriptEngine);
-            _pythonContext.DefaultEncoding = Encoding.Default;
             _pythonContext.BuiltinModuleDict["__scriptingEngine__"] = this;
 
             LoadStandardAssemblies();
@@ -417,7 +414,7 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting {
         private void CreateMainModule() {
             string name = "__main__";
             ModuleContext modCtx = new ModuleContext(new PythonDictionary(), _pythonContext);
-            modCtx.Features = ModuleOptions.ShowClsMethods | ModuleOptions.TrueDivision;
+            modCtx.Features = ModuleOptions.ShowClsMethods;
             modCtx.Globals["__builtins__"] = _pythonContext.BuiltinModuleInstance;
             modCtx.Globals["__doc__"] = null;
             modCtx.Globals["__name__"] = name;

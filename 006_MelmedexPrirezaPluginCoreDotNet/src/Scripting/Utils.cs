@@ -71,7 +71,7 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting
         /// </summary>
         public static void AddToIronPythonPath(ScriptEngine pyEngine, String pathToAdd)
         {
-            IronPython.Runtime.List syspath = IronPython.Hosting.Python.GetSysModule(pyEngine).GetVariable<IronPython.Runtime.List>("path");
+            IronPython.Runtime.PythonList syspath = IronPython.Hosting.Python.GetSysModule(pyEngine).GetVariable<IronPython.Runtime.PythonList>("path");
             syspath.append(pathToAdd);
         }
 
@@ -129,7 +129,7 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting
             // stack trace information in the exception.
             String pythonStackTrace = null;
 
-            foreach (DynamicStackFrame sf in ScriptingRuntimeHelpers.GetDynamicStackFrames(ex))
+            foreach (DynamicStackFrame sf in IronPython.Runtime.Operations.PythonOps.GetDynamicStackFrames(ex))
             {
                 String fName = sf.GetFileName();
                 String fNameLower = fName.ToLower();

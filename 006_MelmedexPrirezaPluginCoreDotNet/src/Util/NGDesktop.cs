@@ -1,4 +1,5 @@
 using System;
+using Melmedex.Prireza.CoreDotNet;
 
 
 namespace Melmedex.Prireza.PluginCoreDotNet.Util

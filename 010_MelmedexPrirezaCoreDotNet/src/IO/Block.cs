@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using Melmedex.Prireza.CoreDotNet.Services;
 
-namespace Melmedex.Prireza.PluginCoreDotNet.IO
+namespace Melmedex.Prireza.CoreDotNet.IO
 {
     /////
     /// <summary>

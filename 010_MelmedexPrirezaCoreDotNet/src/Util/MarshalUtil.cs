@@ -1,13 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
-using Melmedex.Prireza.PluginCoreDotNet.Util;
 using System.Collections.Generic;
-using Melmedex.Prireza.CoreDotNet.Data;
 using Melmedex.Prireza.CoreDotNet.IO;
 using Melmedex.Prireza.CoreDotNet.Services;
 using Melmedex.Prireza.CoreDotNet;
 
-namespace Melmedex.Prireza.PluginCoreDotNet.Util
+namespace Melmedex.Prireza.CoreDotNet.Util
 {
     /// <summary>
     /// Helper class to marshal between managed and unmanaged code

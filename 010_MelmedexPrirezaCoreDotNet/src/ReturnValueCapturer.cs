@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 using S = System.String;
 
-namespace Melmedex.Prireza.PluginCoreDotNet
+namespace Melmedex.Prireza.CoreDotNet
 {
     public class ReturnValueCapturer
     {

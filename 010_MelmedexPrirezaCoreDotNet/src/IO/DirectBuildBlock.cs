@@ -1,7 +1,7 @@
 using System;
 using Melmedex.Prireza.CoreDotNet.Services;
 
-namespace Melmedex.Prireza.PluginCoreDotNet.IO
+namespace Melmedex.Prireza.CoreDotNet.IO
 {
     /// <summary>
     /// DirectBuild's block I/O scheme allows scripts to directly consume attribute values within a block by name.
