@@ -73,13 +73,13 @@ namespace Melmedex.Math
             float wz = cos * z2;
 
             newMat._entries[0] = 1.0f - (yy + zz);
-            newMat._entries[1] = xy - wz;
-            newMat._entries[2] = xz + wy;
-            newMat._entries[4] = xy + wz;
+            newMat._entries[1] = xy + wz;
+            newMat._entries[2] = xz - wy;
+            newMat._entries[4] = xy - wz;
             newMat._entries[5] = 1.0f - (xx + zz);
-            newMat._entries[6] = yz - wx;
-            newMat._entries[8] = xz - wy;
-            newMat._entries[9] = yz + wx;
+            newMat._entries[6] = yz + wx;
+            newMat._entries[8] = xz + wy;
+            newMat._entries[9] = yz - wx;
             newMat._entries[10] = 1.0f - (xx + yy);
 
             return newMat;
