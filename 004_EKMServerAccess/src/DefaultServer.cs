@@ -11,7 +11,7 @@ namespace EKMServerAccess
             _ekmserver = new NamedPipeServerStream("ekmpipe",
                                      PipeDirection.InOut,
                                      1,
-                                     PipeTransmissionMode.Message,
+                                     Environment.OSVersion.Platform == PlatformID.Unix ? PipeTransmissionMode.Byte : PipeTransmissionMode.Message,
                                      PipeOptions.None);
             System.Console.WriteLine("NamedPipeServerStream object created.");
 
