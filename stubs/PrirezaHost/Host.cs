@@ -58,6 +58,7 @@ namespace PrirezaHost
             AddCoreServices();
             AddCoreActions();
             AddSchedulerActions();
+            AddComServices();
         }
 
         /// <summary>Performs one action line ("name arg ..."), returns what it printed.</summary>

@@ -34,7 +34,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Util
 
 		public static bool IsPyList(object obj)
 		{
-			return (obj is List);
+			return (obj is PythonList);
 		}
 		
 		public static VariantBlock FromPythonCommandArgument(EVartype expectType, object obj)
@@ -686,7 +686,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Util
 			}
 		}
 
-		private static VariantBlock _packListAsVariantArray(List pyList)
+		private static VariantBlock _packListAsVariantArray(PythonList pyList)
 		{
 			List<VariantBlock> outParams = new List<VariantBlock>();
 			for (int i = 0; i < pyList.Count; i++)
@@ -721,7 +721,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Util
 			return VariantBlock.VariantArray(outParams);
 		}
 
-		private static void _validateListAsFunction(List pyList)
+		private static void _validateListAsFunction(PythonList pyList)
 		{
 			if ((pyList == null) || (pyList.Count == 0))
 			{
@@ -771,7 +771,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Util
 			{
 				arr.Add(VariantUtil.PythonObjectFromVariant(proxyAPI, comScopeID, blk, postIDispatchCreationDelegate));
 			}
-			return IronPython.Runtime.Operations.PythonOps.MakeList(arr.ToArray());
+			return IronPython.Runtime.Operations.PythonOps.MakeListNoCopy(arr.ToArray());
 		}
 
 		private static PythonDictionary _asPyDict(object obj)
@@ -779,12 +779,12 @@ namespace Melmedex.Prireza.CoreCOMScripting.Util
 			return obj as PythonDictionary;
 		}
 
-		private static List _asPyList(object obj)
+		private static PythonList _asPyList(object obj)
 		{
-			return obj as List;
+			return obj as PythonList;
 		}
 
-		private static bool isPrevItemAKey(List pyList, int currIdx)
+		private static bool isPrevItemAKey(PythonList pyList, int currIdx)
 		{
 			if (currIdx == 0)
 			{
