@@ -59,6 +59,8 @@ namespace PrirezaHost
             AddCoreActions();
             AddSchedulerActions();
             AddComServices();
+            AddDesktopServices();
+            AddDesktopActions();
         }
 
         /// <summary>Performs one action line ("name arg ..."), returns what it printed.</summary>

@@ -42,6 +42,8 @@ namespace PrirezaHost
                     failures++;
                 }
             }
+            // The host's main thread serves the command window as long as it is open.
+            host.ServeUntilWindowCloses();
             return failures == 0 ? 0 : 1;
         }
     }

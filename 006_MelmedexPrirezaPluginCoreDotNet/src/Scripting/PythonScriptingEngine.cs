@@ -208,6 +208,10 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting {
             try {
                 ScriptSource source = _scriptEngine.CreateScriptSourceFromFile(fileName);
                 ExecuteScriptSource(newScope, source);
+                // Classes the file defines in a customized scope stay reachable as globals (extension classes are looked up there).
+                foreach (KeyValuePair<string, object> item in newScope.GetItems())
+                    if (item.Value is PythonType && newScope != _mainScriptScope)
+                        _mainScriptScope.SetVariable(item.Key, item.Value);
             }
             catch (SystemExitException) {
                 throw new ScriptingExitException();
@@ -280,6 +284,9 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting {
                 }
                 _buffer.AppendLine(text);
                 text = _buffer.ToString();
+                if (isEmptyStatement) {
+                    kind = SourceCodeKind.Statements; // an empty line ends a compound statement; as interactive code it never completes
+                }
             }
             else {
                 if (_newlinePattern.IsMatch(text)) {
@@ -313,9 +320,8 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting {
                 }
                 if (isCompleteStatement) {
                     _buffer = null;
-                    if (!isInvalidStatement) {
-                        ExecuteScriptSource(_mainScriptScope, source);
-                    }
+                    // An invalid statement is compiled as well, so that its syntax error is reported.
+                    ExecuteScriptSource(_mainScriptScope, source);
                 }
                 else {
                     if (_buffer == null) {

@@ -9,8 +9,6 @@ using System.Media;
 
 using WinForms = System.Windows.Forms;
 
-using Melmedex.Prireza.CoreCOMScripting.Types;
-using Melmedex.Prireza.CoreDotNet.Dispatchers;
 using Melmedex.Prireza.CoreDotNet.Services;
 using Melmedex.Prireza.CoreDotNet.Util;
 using Melmedex.Prireza.PluginCoreDotNet.Scripting;

@@ -1,4 +1,3 @@
-using Melmedex.Prireza.CoreCOMScripting.Dispatch;
 using Melmedex.Prireza.CoreDotNet;
 using Melmedex.Prireza.CoreDotNet.Util;
 using System;

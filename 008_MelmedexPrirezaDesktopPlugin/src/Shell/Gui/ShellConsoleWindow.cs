@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using Melmedex.Prireza.CoreCOMScripting.Dispatch;
 using Melmedex.Prireza.CoreCOMScripting;
 using System.Drawing;
 
