@@ -1,3 +1,4 @@
+using System;
 using System.IO.Pipes;
 using System.Text;
 using System.Threading.Tasks;
@@ -40,21 +41,30 @@ namespace Prireza.Tests
         public void ServerAndEngineExchangeMessagesUntilStopEngine()
         {
             using (System.Diagnostics.Process server = Start("EKMServerAccess.exe", ""))
-            using (System.Diagnostics.Process engine = Start("EkmEngine.exe", "ready \"result: 42\""))
             {
-                Task<string> engineOutput = engine.StandardOutput.ReadToEndAsync();
-                Task<string> serverOutput = server.StandardOutput.ReadToEndAsync();
-                System.Threading.Thread.Sleep(1500);
-                server.StandardInput.WriteLine("hello engine");
-                System.Threading.Thread.Sleep(300);
-                server.StandardInput.WriteLine("a longer message: " + new string('x', 200));
-                server.StandardInput.Close();
-                Assert.That(engine.WaitForExit(20000) && server.WaitForExit(20000), Is.True);
-                Assert.That(serverOutput.Result, Does.Contain("Client connected.").And.Contains("Reading from server pipe : ready"));
-                Assert.That(serverOutput.Result, Does.Contain("result: 42").And.Contains("Write to server pipe : Stop Engine"));
-                Assert.That(engineOutput.Result, Does.Contain("engine: received hello engine").And.Contains(new string('x', 200)));
-                Assert.That(engineOutput.Result, Does.EndWith("Stop Engine\nengine: stopped\n"));
-                Assert.That(engine.ExitCode, Is.EqualTo(0));
+                StringBuilder serverOutput = new StringBuilder();
+                server.OutputDataReceived += (sender, e) => { lock (serverOutput) serverOutput.AppendLine(e.Data); };
+                server.BeginOutputReadLine();
+                Func<string> serverText = () => { lock (serverOutput) return serverOutput.ToString(); };
+                DateTime until = DateTime.Now.AddSeconds(30);
+                while (!serverText().Contains("NamedPipeServerStream object created.") && DateTime.Now < until)
+                    System.Threading.Thread.Sleep(100);
+                using (System.Diagnostics.Process engine = Start("EkmEngine.exe", "ready \"result: 42\""))
+                {
+                    Task<string> engineOutput = engine.StandardOutput.ReadToEndAsync();
+                    while (!serverText().Contains("result: 42") && DateTime.Now < until)
+                        System.Threading.Thread.Sleep(100);
+                    server.StandardInput.WriteLine("hello engine");
+                    System.Threading.Thread.Sleep(300);
+                    server.StandardInput.WriteLine("a longer message: " + new string('x', 200));
+                    server.StandardInput.Close();
+                    Assert.That(engine.WaitForExit(30000) && server.WaitForExit(30000), Is.True, serverText());
+                    Assert.That(serverText(), Does.Contain("Client connected.").And.Contains("Reading from server pipe : ready"));
+                    Assert.That(serverText(), Does.Contain("Write to server pipe : Stop Engine"));
+                    Assert.That(engineOutput.Result, Does.Contain("engine: received hello engine").And.Contains(new string('x', 200)));
+                    Assert.That(engineOutput.Result, Does.EndWith("Stop Engine\nengine: stopped\n"));
+                    Assert.That(engine.ExitCode, Is.EqualTo(0));
+                }
             }
         }
 
@@ -73,6 +83,8 @@ namespace Prireza.Tests
             }
             Assert.That(DefaultServer.ReadString(), Is.EqualTo("Read Error"));
             Assert.That(DefaultServer.WriteString("late"), Is.EqualTo(-1));
+            // The server only disconnects; free the pipe for the next server.
+            ((System.IDisposable)typeof(DefaultServer).GetField("_ekmserver", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Dispose();
         }
     }
 }

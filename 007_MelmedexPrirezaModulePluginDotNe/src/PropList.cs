@@ -5,7 +5,6 @@ using Melmedex.Prireza.ModulePluginDotNet.Common.API.Interfaces;
 using Melmedex.Prireza.ModulePluginDotNet.Common.Impl;
 using Melmedex.Prireza.ModulePluginDotNet.Common.IO;
 using Melmedex.Prireza.CoreDotNet;
-using Melmedex.Prireza.CoreDotNet.COMWrapper.Reader;
 
 using Melmedex.Prireza.PluginCoreDotNet.Util; 
 

@@ -61,6 +61,8 @@ namespace PrirezaHost
             AddComServices();
             AddDesktopServices();
             AddDesktopActions();
+            AddUdoServices();
+            AddUdoActions();
         }
 
         /// <summary>Performs one action line ("name arg ..."), returns what it printed.</summary>

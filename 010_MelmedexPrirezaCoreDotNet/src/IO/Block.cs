@@ -276,7 +276,7 @@ namespace Melmedex.Prireza.CoreDotNet.IO
             if (type == typeof(int) || type == typeof(Int32) || type == typeof(Int64) || type == typeof(Int16) ||
                 type == typeof(double) || type == typeof(Single) || type == typeof(Single))
             {
-                builder.AppendLine(indentString + name + "=" + value.ToString());
+                builder.AppendLine(indentString + name + "=" + Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
                 return;
             }
 
@@ -298,7 +298,7 @@ namespace Melmedex.Prireza.CoreDotNet.IO
             if (type == typeof(int) || type == typeof(Int32) || type == typeof(Int64) || type == typeof(Int16) ||
                 type == typeof(double) || type == typeof(Single) || type == typeof(Single))
             {
-                return primitive.ToString();
+                return Convert.ToString(primitive, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             //anything else gets treated as string; use ToString() on the value

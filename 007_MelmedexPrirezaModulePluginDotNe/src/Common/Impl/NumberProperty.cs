@@ -36,9 +36,9 @@ namespace Melmedex.Prireza.ModulePluginDotNet.Common.Impl
     {
       System.Double dNum = 0.0;
       System.String units = null;
-      if (Q3D.ParseNumberAsDouble(numberWithUnits, out dNum, out units))
+      if (Q3D.ParseNumberAsDouble(numberWithUnits, ref dNum, out units))
       {
-        this.m_value = dNum;
+        this.m_value = string.IsNullOrEmpty(units) ? dNum : Q3D.ToSI(units, dNum);
         this.m_units = units;
       }
       else

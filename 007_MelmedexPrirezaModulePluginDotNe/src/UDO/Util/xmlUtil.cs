@@ -55,7 +55,7 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO.Util
               break;
             case Common.API.Constants.EPropType.PT_NUMBER:
               resultPropList.AddNumberProperty(name,
-                double.Parse(propNode.SelectSingleNode("Value").InnerText),
+                double.Parse(propNode.SelectSingleNode("Value").InnerText, System.Globalization.CultureInfo.InvariantCulture),
                 propNode.SelectSingleNode("Units").InnerText).Description = desc;
               break;
             case Common.API.Constants.EPropType.PT_MENU:
