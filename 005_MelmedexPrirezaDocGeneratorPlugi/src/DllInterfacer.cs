@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Runtime.InteropServices;
 using Melmedex.Prireza.PluginCoreDotNet.Util;
+using Melmedex.Prireza.CoreDotNet.Util;
 
 namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 {

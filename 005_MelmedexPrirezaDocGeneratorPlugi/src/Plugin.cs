@@ -10,6 +10,7 @@ using Melmedex.Prireza.ModulePluginDotNet.Common.API;
 using Melmedex.Prireza.ModulePluginDotNet.UDO.Util;
 using Melmedex.Prireza.PluginCoreDotNet;
 using Melmedex.Prireza.PluginCoreDotNet.Util;
+using Melmedex.Prireza.CoreDotNet.Util;
 using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Util;
 
 namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
@@ -390,7 +391,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
           string styleSheetPdf = udd.GetUDDStyleSheetForPdf();
           string fopExecutable = udd.GetFopExecutable();
 
-          IUDDGenerator generator = new UDDGenerator(m_ScriptPath, outputFile, parameters, uddSchema, styleSheetHtml, styleSheetPdf, fopExecutable);
+          IUDDGenerator generator = new UDDGenerator(extensionFilePath, outputFile, parameters, uddSchema, styleSheetHtml, styleSheetPdf, fopExecutable);
           bool result = udd.Generate(inputs, generator, new ProgressMonitorWrapper(progressMonitorPtr));
 
           return result;

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using Melmedex.Prireza.PluginCoreDotNet;
 using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.Interfaces;
 using Melmedex.Prireza.PluginCoreDotNet.Util;
+using Melmedex.Prireza.CoreDotNet;
+using Melmedex.Prireza.CoreDotNet.Util;
 namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 {
     public class UDDInputData : IUDDInputData
@@ -63,8 +65,8 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             for (int i = 0; i < numPoints; i++)
             {
                 double[] currentPoint = new double[2];
-                currentPoint[0] = yRealData[i * 2];
-                currentPoint[1] = yImagData[i * 2 + 1];
+                currentPoint[0] = yRealData[i];
+                currentPoint[1] = yImagData[i];
                 results.Add(xData[i], currentPoint);
             }
 

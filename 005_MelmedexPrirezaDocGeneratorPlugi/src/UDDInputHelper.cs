@@ -4,14 +4,13 @@ using System.Runtime.InteropServices;
 using System.Collections;
 using Melmedex.Prireza.PluginCoreDotNet;
 using Melmedex.Prireza.PluginCoreDotNet.Util;
+using Melmedex.Prireza.CoreDotNet;
+using Melmedex.Prireza.CoreDotNet.Util;
 
 using Melmedex.Prireza.ModulePluginDotNet.Common.API;
-using Melmedex.Prireza.ModulePluginDotNet.Common.Data;
 using Melmedex.Prireza.ModulePluginDotNet.UDO.Util;
-using Melmedex.Prireza.ModulePluginDotNet.UDO.Common.API.Data;
 using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.Interfaces;
 using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Util;
-using Melmedex.Prireza.ModulePluginDotNet.UDO.ProjectManager.API.Data;
 
 namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
  { 

@@ -3,6 +3,8 @@ using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.Interfaces;
 using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Util;
 using Melmedex.Prireza.PluginCoreDotNet;
 using Melmedex.Prireza.PluginCoreDotNet.Util;
+using Melmedex.Prireza.CoreDotNet;
+using Melmedex.Prireza.CoreDotNet.Util;
 using System;
 
 

@@ -5,6 +5,8 @@ using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.Interfaces;
 using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Util;
 using Melmedex.Prireza.PluginCoreDotNet;
 using Melmedex.Prireza.PluginCoreDotNet.Util;
+using Melmedex.Prireza.CoreDotNet;
+using Melmedex.Prireza.CoreDotNet.Util;
 
 namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 {
@@ -20,7 +22,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
         {
             ReturnValueCapturer xDataReturnValue = new ReturnValueCapturer();
             ReturnValueCapturer yDataReturnValue = new ReturnValueCapturer();
-            if (PluginCoreDotNet.Util.MarshalUtil.SupportUnicode)
+            if (CoreDotNet.Util.MarshalUtil.SupportUnicode)
                 UnicodeApi.IUDDInput_GetDoubleData(m_inputObjPtr,
                     xDataReturnValue.SetDoubleVector, yDataReturnValue.SetDoubleVector,
                     Name());
@@ -41,7 +43,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             ReturnValueCapturer xDataReturnValue = new ReturnValueCapturer();
             ReturnValueCapturer yDataReturnValue = new ReturnValueCapturer();
             string variationStr = UDDXmlUtil.StringStringDictionaryToCBlockString(variation);
-            if (PluginCoreDotNet.Util.MarshalUtil.SupportUnicode)
+            if (CoreDotNet.Util.MarshalUtil.SupportUnicode)
                 UnicodeApi.IUDDInput_GetDoubleDataByVariation(m_inputObjPtr,
                     xDataReturnValue.SetDoubleVector, yDataReturnValue.SetDoubleVector,
                     Name(), variationStr);
@@ -62,7 +64,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             ReturnValueCapturer xDataReturnValue = new ReturnValueCapturer();
             ReturnValueCapturer yRealDataReturnValue = new ReturnValueCapturer();
             ReturnValueCapturer yImagDataReturnValue = new ReturnValueCapturer();
-            if (PluginCoreDotNet.Util.MarshalUtil.SupportUnicode)
+            if (CoreDotNet.Util.MarshalUtil.SupportUnicode)
                 UnicodeApi.IUDDInput_GetComplexData(m_inputObjPtr,
                     xDataReturnValue.SetDoubleVector, yRealDataReturnValue.SetDoubleVector,
                     yImagDataReturnValue.SetDoubleVector, Name());
@@ -85,7 +87,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             ReturnValueCapturer yRealDataReturnValue = new ReturnValueCapturer();
             ReturnValueCapturer yImagDataReturnValue = new ReturnValueCapturer();
             string variationStr = UDDXmlUtil.StringStringDictionaryToCBlockString(variation);
-            if (PluginCoreDotNet.Util.MarshalUtil.SupportUnicode)
+            if (CoreDotNet.Util.MarshalUtil.SupportUnicode)
                 UnicodeApi.IUDDInput_GetComplexDataByVariation(m_inputObjPtr,
                     xDataReturnValue.SetDoubleVector, yRealDataReturnValue.SetDoubleVector,
                     yImagDataReturnValue.SetDoubleVector, Name(), variationStr);
@@ -106,18 +108,18 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
         {
             ReturnValueCapturer xDataReturnValue = new ReturnValueCapturer();
             ReturnValueCapturer yDataReturnValue = new ReturnValueCapturer();
-            if (PluginCoreDotNet.Util.MarshalUtil.SupportUnicode)
+            if (CoreDotNet.Util.MarshalUtil.SupportUnicode)
             {
-                PluginCoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue = xDataReturnValue.SetString;
-                PluginCoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue1 = yDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue = xDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue1 = yDataReturnValue.SetString;
                 UnicodeApi.IUDDInput_GetTextData(m_inputObjPtr,
                     setUnicodeStringReturnValue, setUnicodeStringReturnValue1,
                     Name());
             }
             else
             {
-                PluginCoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue = xDataReturnValue.SetString;
-                PluginCoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue1 = yDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue = xDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue1 = yDataReturnValue.SetString;
                 AsciiApi.IUDDInput_GetTextData(m_inputObjPtr,
                     setAsciiStringReturnValue, setAsciiStringReturnValue1,
                     Name());
@@ -135,18 +137,18 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             ReturnValueCapturer xDataReturnValue = new ReturnValueCapturer();
             ReturnValueCapturer yDataReturnValue = new ReturnValueCapturer();
             string variationStr = UDDXmlUtil.StringStringDictionaryToCBlockString(variation);
-            if (PluginCoreDotNet.Util.MarshalUtil.SupportUnicode)
+            if (CoreDotNet.Util.MarshalUtil.SupportUnicode)
             {
-                PluginCoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue = xDataReturnValue.SetString;
-                PluginCoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue1 = yDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue = xDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue1 = yDataReturnValue.SetString;
                 UnicodeApi.IUDDInput_GetTextDataByVariation(m_inputObjPtr,
                     setUnicodeStringReturnValue, setUnicodeStringReturnValue1,
                     Name(), variationStr);
             }
             else
             {
-                PluginCoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue = xDataReturnValue.SetString;
-                PluginCoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue1 = yDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue = xDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue1 = yDataReturnValue.SetString;
                 AsciiApi.IUDDInput_GetTextDataByVariation(m_inputObjPtr,
                     setAsciiStringReturnValue, setAsciiStringReturnValue1,
                     Name(), variationStr);
@@ -162,15 +164,15 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
         public IList<Dictionary<string, string>> VariableValues()
         {
             ReturnValueCapturer xmlReturnValue = new ReturnValueCapturer();
-            if (PluginCoreDotNet.Util.MarshalUtil.SupportUnicode)
+            if (CoreDotNet.Util.MarshalUtil.SupportUnicode)
             {
-                PluginCoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue = xmlReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue = xmlReturnValue.SetString;
                 UnicodeApi.IUDDInput_GetVariableValues(m_inputObjPtr,
                     setUnicodeStringReturnValue, Name());
             }
             else
             {
-                PluginCoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue = xmlReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue = xmlReturnValue.SetString;
                 AsciiApi.IUDDInput_GetVariableValues(m_inputObjPtr,
                     setAsciiStringReturnValue, Name());
             }
@@ -185,15 +187,15 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
         public string Image()
         {
             ReturnValueCapturer imageReturnValue = new ReturnValueCapturer();
-            if (PluginCoreDotNet.Util.MarshalUtil.SupportUnicode)
+            if (CoreDotNet.Util.MarshalUtil.SupportUnicode)
             {
-                PluginCoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue = imageReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue = imageReturnValue.SetString;
                 UnicodeApi.IUDDInput_GetImage(m_inputObjPtr,
                     setUnicodeStringReturnValue, Name());
             }
             else
             {
-                PluginCoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue = imageReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue = imageReturnValue.SetString;
                 AsciiApi.IUDDInput_GetImage(m_inputObjPtr,
                     setAsciiStringReturnValue, Name());
             }
@@ -234,24 +236,24 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 
             [DllImport("DocGeneratorPlugin")]
             public static extern bool IUDDInput_GetTextData(UInt64 uddInputPtr,
-                PluginCoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue xDataXmlSetFuncPtr,
-                PluginCoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue yDataXmlSetFuncPtr,
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue xDataXmlSetFuncPtr,
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue yDataXmlSetFuncPtr,
                 [MarshalAs(UnmanagedType.LPWStr)] string inputName);
 
             [DllImport("DocGeneratorPlugin")]
             public static extern bool IUDDInput_GetTextDataByVariation(UInt64 uddInputPtr,
-                PluginCoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue xDataXmlSetFuncPtr,
-                PluginCoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue yDataXmlSetFuncPtr,
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue xDataXmlSetFuncPtr,
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue yDataXmlSetFuncPtr,
                 [MarshalAs(UnmanagedType.LPWStr)] string inputName, [MarshalAs(UnmanagedType.LPWStr)] string variation);
 
             [DllImport("DocGeneratorPlugin")]
             public static extern bool IUDDInput_GetVariableValues(UInt64 uddInputPtr,
-                PluginCoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue varvalXmlSetFuncPtr,
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue varvalXmlSetFuncPtr,
                 [MarshalAs(UnmanagedType.LPWStr)] string inputName);
 
             [DllImport("DocGeneratorPlugin")]
             public static extern bool IUDDInput_GetImage(UInt64 uddInputPtr,
-                PluginCoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue imageXmlPtr,
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue imageXmlPtr,
                 [MarshalAs(UnmanagedType.LPWStr)] string inputName);
         }
         static class AsciiApi
@@ -282,24 +284,24 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 
             [DllImport("DocGeneratorPlugin")]
             public static extern bool IUDDInput_GetTextData(UInt64 uddInputPtr,
-                PluginCoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue xDataXmlSetFuncPtr,
-                PluginCoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue yDataXmlSetFuncPtr,
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue xDataXmlSetFuncPtr,
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue yDataXmlSetFuncPtr,
                 [MarshalAs(UnmanagedType.LPStr)] string inputName);
 
             [DllImport("DocGeneratorPlugin")]
             public static extern bool IUDDInput_GetTextDataByVariation(UInt64 uddInputPtr,
-                PluginCoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue xDataXmlSetFuncPtr,
-                PluginCoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue yDataXmlSetFuncPtr,
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue xDataXmlSetFuncPtr,
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue yDataXmlSetFuncPtr,
                 [MarshalAs(UnmanagedType.LPStr)] string inputName, [MarshalAs(UnmanagedType.LPStr)] string variation);
 
             [DllImport("DocGeneratorPlugin")]
             public static extern bool IUDDInput_GetVariableValues(UInt64 uddInputPtr,
-                PluginCoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue varvalXmlSetFuncPtr,
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue varvalXmlSetFuncPtr,
                 [MarshalAs(UnmanagedType.LPStr)] string inputName);
 
             [DllImport("DocGeneratorPlugin")]
             public static extern bool IUDDInput_GetImage(UInt64 uddInputPtr,
-                PluginCoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue imageXmlPtr,
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue imageXmlPtr,
                 [MarshalAs(UnmanagedType.LPStr)] string inputName);
         }
         #endregion

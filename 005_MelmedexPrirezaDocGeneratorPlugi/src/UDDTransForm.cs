@@ -22,7 +22,8 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 
         public static void LoadXslCompiledTransform(XslCompiledTransform transformObject, String xslFile)
         {
-            //load the XSL Compiled Transform with the specified XSL File
+            //load the XSL Compiled Transform with the specified XSL File; on Linux xsltproc transforms instead
+            if (IsLinux) return;
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.ProhibitDtd = false;
             settings.ConformanceLevel = System.Xml.ConformanceLevel.Auto;
@@ -41,7 +42,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             if (IsLinux)
             {
                 string proc = "xsltproc";
-                string args = "\"" + xslHtml + "\" \"" + xmlFile + "\" -o \"" + htmlFile + "\"";
+                string args = "-o \"" + htmlFile + "\" \"" + xslHtml + "\" \"" + xmlFile + "\"";
                 RunExternalProc(proc, args);
                 if (!File.Exists(htmlFile))
                 {
@@ -106,7 +107,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             if (IsLinux)
             {
                 string proc = "xsltproc";
-                string args = "\"" + xslFo + "\" \"" + xmlFile + "\" -o \"" + foFile + "\"";
+                string args = "-o \"" + foFile + "\" \"" + xslFo + "\" \"" + xmlFile + "\"";
                 RunExternalProc(proc, args);
                 if (!File.Exists(foFile))
                 {

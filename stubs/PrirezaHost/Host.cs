@@ -63,6 +63,8 @@ namespace PrirezaHost
             AddDesktopActions();
             AddUdoServices();
             AddUdoActions();
+            AddUddServices();
+            AddUddActions();
         }
 
         /// <summary>Performs one action line ("name arg ..."), returns what it printed.</summary>

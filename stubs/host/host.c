@@ -86,6 +86,7 @@ static i64 forward(const char *name, const i64 *args, int32_t count)
 #define F4(N) EXPORT i64 N(i64 a, i64 b, i64 c, i64 d) { i64 v[] = { a, b, c, d }; return forward(#N, v, 4); }
 #define F5(N) EXPORT i64 N(i64 a, i64 b, i64 c, i64 d, i64 e) { i64 v[] = { a, b, c, d, e }; return forward(#N, v, 5); }
 #define F6(N) EXPORT i64 N(i64 a, i64 b, i64 c, i64 d, i64 e, i64 f) { i64 v[] = { a, b, c, d, e, f }; return forward(#N, v, 6); }
+#define F7(N) EXPORT i64 N(i64 a, i64 b, i64 c, i64 d, i64 e, i64 f, i64 g) { i64 v[] = { a, b, c, d, e, f, g }; return forward(#N, v, 7); }
 
 /* PluginCore: the host keeps the first create/unload registration (the default domain's). */
 REGISTER(RegisterCreateNewAppDomainFunction, 1)
@@ -145,6 +146,9 @@ F3(IUDDInputHelper_GetUDSParameters) F3(IUDDInputHelper_GetUDSProbes) F3(IUDDInp
 F4(IUDDInput_GetDoubleData) F5(IUDDInput_GetDoubleDataByVariation) F5(IUDDInput_GetComplexData)
 F6(IUDDInput_GetComplexDataByVariation) F4(IUDDInput_GetTextData) F5(IUDDInput_GetTextDataByVariation)
 F3(IUDDInput_GetVariableValues) F3(IUDDInput_GetImage)
+F5(IUDDInput_GetDoubleDataByName) F6(IUDDInput_GetDoubleDataByNameAndVar) F6(IUDDInput_GetComplexDataByName)
+F7(IUDDInput_GetComplexDataByNameAndVar) F5(IUDDInput_GetTextDataByName) F6(IUDDInput_GetTextDataByNameAndVar)
+F3(IUDDInput_GetCategoryNames) F4(IUDDInput_GetQuantityNames)
 
 /* desktop */
 REGISTER(RegisterLaunchIronPythonCommandWindowFunction, 0)

@@ -1,4 +1,4 @@
-using Melmedex.Prireza.PluginCoreDotNet.IO;
+using Melmedex.Prireza.CoreDotNet.IO;
 using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.Data;
 
 namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.IO

@@ -1,6 +1,6 @@
 using System;
 
-using Melmedex.Prireza.PluginCoreDotNet.IO;
+using Melmedex.Prireza.CoreDotNet.IO;
 using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.Data;
 
 namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.IO

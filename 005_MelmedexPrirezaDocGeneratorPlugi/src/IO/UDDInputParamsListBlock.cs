@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.Data;
-using Melmedex.Prireza.PluginCoreDotNet.IO;
+using Melmedex.Prireza.CoreDotNet.IO;
 
 namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.IO
 {

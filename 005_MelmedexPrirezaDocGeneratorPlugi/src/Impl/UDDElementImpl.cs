@@ -3,7 +3,7 @@ using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.Interfaces;
 
 namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Impl {
     public class UDDElementImpl : XmlElement, IUDDElement {
-        public UDDElementImpl(string name, XmlDocument doc) : base("", name, "",doc) {}
+        public UDDElementImpl(string name, XmlDocument doc) : base("", name, UDDGenerator.xmlns, doc) {}
 
         public UDDElementImpl(string name, string nsURI, XmlDocument doc) : base("", name, nsURI, doc) {}
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Impl
+namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 {
     public class UDDInputBool : UDDInputData, API.Interfaces.IUDDInputBool
     {

@@ -41,11 +41,11 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Impl {
         }
 
         public IUDDTextElement Add(int column, double value) {            
-            return Add(column, value.ToString());
+            return Add(column, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         public IUDDTextElement Add(int column, int subrow, double value) {            
-            return Add(column, subrow, value.ToString());
+            return Add(column, subrow, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         // Adds elements between namest and nameend style attributes.

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Melmedex.Prireza.PluginCoreDotNet.IO;
+using Melmedex.Prireza.CoreDotNet.IO;
 using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.Data;
 using System.Xml;
 using Melmedex.Prireza.PluginCoreDotNet.Util;
@@ -51,7 +51,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Util
                             if (dataNode != null)
                             {
                                 string dataString = dataNode.InnerText;
-                                Double.TryParse(dataString, out data);
+                                Double.TryParse(dataString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out data);
                             }
                             newInput = new UDDInputDouble(name, inputPtr, data);
 
@@ -124,7 +124,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Util
                             if (dataNode != null)
                             {
                                 string dataString = dataNode.InnerText;
-                                Double.TryParse(dataString, out data);
+                                Double.TryParse(dataString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out data);
                             }
                             newInput = new UDDInputParams(name, description, type, data);
 

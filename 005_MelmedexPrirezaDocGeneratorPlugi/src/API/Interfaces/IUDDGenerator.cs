@@ -1,5 +1,4 @@
 using System;
-using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.PluginsAPI;
 using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Impl;
 
 namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.Interfaces

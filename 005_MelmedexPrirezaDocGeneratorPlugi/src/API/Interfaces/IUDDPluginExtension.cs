@@ -1,13 +1,10 @@
 using System.Collections.Generic;
 using Melmedex.Prireza.PluginCoreDotNet.Interfaces;
-using Melmedex.Prireza.ModulePluginDotNet.Common.Data;
 using Melmedex.Prireza.ModulePluginDotNet.Common.API;
 using Melmedex.Prireza.ModulePluginDotNet.UDO.Util;
 using Melmedex.Prireza.PluginCoreDotNet.Util;
 using Melmedex.Prireza.CoreCOMScripting.COM;
-using Melmedex.Prireza.ModulePluginDotNet.UDO.ProjectManager.API.Data;
 using Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.Data;
-using Melmedex.Prireza.PluginCoreDotNet.API.Interfaces;
 
 namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.API.Interfaces
 {
