@@ -138,6 +138,7 @@ namespace com.melmedex.ingress.connector.model {
             modelObject.Properties = CreatePropertiesMap(serializable.propertiesMap);
             modelObject.Spec = CreateSpec(serializable.specData);
             modelObject.Children = CreateChildren(serializable.childDataMap);
+            modelObject.Data = serializable;
 
             return modelObject;
 

@@ -1,0 +1,11 @@
+namespace com.melmedex.ingress.commons.serializable { using System.Xml.Serialization; 
+
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.melmedex.com/ingress/commons/serializable")]
+public partial class PropertySpecData {
+    public string name;
+    public VariantDataType type;
+    public string category;
+}
+}

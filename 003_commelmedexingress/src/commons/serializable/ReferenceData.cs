@@ -1,0 +1,14 @@
+namespace com.melmedex.ingress.commons.serializable { using System.Xml.Serialization; 
+
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.melmedex.com/ingress/commons/serializable")]
+public partial class ReferenceData {
+    public string archiveId;
+    public string refName;
+    public string path;
+    public ReferenceData parentRef;
+    public ReferenceDataBasicType basicType;
+    public string typename;
+}
+}
