@@ -417,11 +417,7 @@ namespace IngressServer
             ModelObjectData data = ModelObject.CreateSerializable(Answer(item));
             string ext = Path.GetExtension(item.Object.Name).TrimStart('.').ToLowerInvariant();
             data.comparisonFormats = item.Object.IsFile() ? new[] { "binary", ext == "" ? "data" : ext } : new string[0];
-            using (MemoryStream m = new MemoryStream())
-            {
-                new System.Xml.Serialization.XmlSerializer(typeof(ModelObjectData)).Serialize(m, data);
-                return com.melmedex.ingress.connector.utils.Utils.UTF8ByteArrayToString(m.ToArray());
-            }
+            return com.melmedex.ingress.connector.utils.Utils.ToXml(new System.Xml.Serialization.XmlSerializer(typeof(ModelObjectData)), data);
         }
 
         // ---- search ----

@@ -3,10 +3,8 @@
  * the body of an HTTP POST to the server's address, which the connector is set up with.
  */
 using System;
-using System.IO;
 using System.Net;
 using System.Text;
-using System.Xml;
 using System.Xml.Serialization;
 using com.melmedex.ingress.connector.model;
 using com.melmedex.ingress.connector.schema;
@@ -35,22 +33,22 @@ namespace com.melmedex.ingress.connector
 
         public string Serialize(ConnectorRequest request)
         {
-            return Write(requestSerializer, request);
+            return Utils.ToXml(requestSerializer, request);
         }
 
         public string Serialize(ConnectorResponse response)
         {
-            return Write(responseSerializer, response);
+            return Utils.ToXml(responseSerializer, response);
         }
 
         public ConnectorRequest DeserializeRequest(string xml)
         {
-            return (ConnectorRequest)Read(requestSerializer, xml);
+            return (ConnectorRequest)Utils.FromXml(requestSerializer, xml);
         }
 
         public ConnectorResponse Deserialize(string xml)
         {
-            return (ConnectorResponse)Read(responseSerializer, xml);
+            return (ConnectorResponse)Utils.FromXml(responseSerializer, xml);
         }
 
         /// <summary>Sends a serialized request to the server and returns its serialized response.</summary>
@@ -77,24 +75,6 @@ namespace com.melmedex.ingress.connector
                 throw new CSConnectorException("No response from the server");
             if (!string.IsNullOrEmpty(response.exception))
                 throw new CSConnectorException(response.exception);
-        }
-
-        private static string Write(XmlSerializer serializer, object o)
-        {
-            using (MemoryStream m = new MemoryStream())
-            {
-                serializer.Serialize(m, o);
-                return Utils.UTF8ByteArrayToString(m.ToArray());
-            }
-        }
-
-        private static object Read(XmlSerializer serializer, string xml)
-        {
-            XmlReaderSettings settings = new XmlReaderSettings();
-            settings.DtdProcessing = DtdProcessing.Prohibit;
-            settings.XmlResolver = null;
-            using (XmlReader reader = XmlReader.Create(new MemoryStream(Utils.StringToUTF8ByteArray(xml)), settings))
-                return serializer.Deserialize(reader);
         }
     }
 }

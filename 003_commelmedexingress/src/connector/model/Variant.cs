@@ -7,9 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Xml;
 using System.Xml.Serialization;
 using com.melmedex.ingress.commons.serializable;
 using com.melmedex.ingress.connector.utils;
@@ -114,20 +112,12 @@ namespace com.melmedex.ingress.connector.model
 
         public string Serialize()
         {
-            using (MemoryStream m = new MemoryStream())
-            {
-                serializer.Serialize(m, CreateSerializable());
-                return Utils.UTF8ByteArrayToString(m.ToArray());
-            }
+            return Utils.ToXml(serializer, CreateSerializable());
         }
 
         public static Variant Deserialize(string xml)
         {
-            XmlReaderSettings settings = new XmlReaderSettings();
-            settings.DtdProcessing = DtdProcessing.Prohibit;
-            settings.XmlResolver = null;
-            using (XmlReader reader = XmlReader.Create(new MemoryStream(Utils.StringToUTF8ByteArray(xml)), settings))
-                return CreateVariant((VariantData)serializer.Deserialize(reader));
+            return CreateVariant((VariantData)Utils.FromXml(serializer, xml));
         }
 
         public bool GetBoolean() { return (bool)value; }

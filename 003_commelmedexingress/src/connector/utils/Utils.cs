@@ -4,7 +4,10 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
 
 namespace com.melmedex.ingress.connector.utils
 {
@@ -20,6 +23,26 @@ namespace com.melmedex.ingress.connector.utils
             String text = new UTF8Encoding(false).GetString(bytes);
             // XmlSerializer may write a byte order mark; it is no part of the text.
             return text.Length > 0 && text[0] == '\uFEFF' ? text.Substring(1) : text;
+        }
+
+        /// <summary>The XML text of an object.</summary>
+        public static String ToXml(XmlSerializer serializer, object o)
+        {
+            using (MemoryStream m = new MemoryStream())
+            {
+                serializer.Serialize(m, o);
+                return UTF8ByteArrayToString(m.ToArray());
+            }
+        }
+
+        /// <summary>Reads an object from XML text, without DTDs or outside resources.</summary>
+        public static object FromXml(XmlSerializer serializer, String xml)
+        {
+            XmlReaderSettings settings = new XmlReaderSettings();
+            settings.DtdProcessing = DtdProcessing.Prohibit;
+            settings.XmlResolver = null;
+            using (XmlReader reader = XmlReader.Create(new MemoryStream(StringToUTF8ByteArray(xml)), settings))
+                return serializer.Deserialize(reader);
         }
 
         /// <summary>

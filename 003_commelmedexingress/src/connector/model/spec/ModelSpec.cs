@@ -4,9 +4,7 @@
  */
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Xml;
 using System.Xml.Serialization;
 using com.melmedex.ingress.commons.serializable;
 using com.melmedex.ingress.connector.utils;
@@ -71,20 +69,12 @@ namespace com.melmedex.ingress.connector.model.spec
         /// <summary>The XML text of a spec, as the server sends it.</summary>
         public string SerializeToString()
         {
-            using (MemoryStream m = new MemoryStream())
-            {
-                serializer.Serialize(m, Serialize());
-                return Utils.UTF8ByteArrayToString(m.ToArray());
-            }
+            return Utils.ToXml(serializer, Serialize());
         }
 
         public static ModelSpec Deserialize(string xml)
         {
-            XmlReaderSettings settings = new XmlReaderSettings();
-            settings.DtdProcessing = DtdProcessing.Prohibit;
-            settings.XmlResolver = null;
-            using (XmlReader reader = XmlReader.Create(new MemoryStream(Utils.StringToUTF8ByteArray(xml)), settings))
-                return CreateSpec((ModelSpecData)serializer.Deserialize(reader));
+            return CreateSpec((ModelSpecData)Utils.FromXml(serializer, xml));
         }
     }
 }
