@@ -195,8 +195,7 @@ namespace PrirezaHost
             };
             _services["IUDSOutputData_SetTextStringQuantityData"] = a =>
             {
-                BlockNode block = BlockNode.Parse(Native.Str(a[3]));
-                Output("text", a, block == null ? "" : string.Join(" | ", StringsOf(Native.Str(a[3]))));
+                Output("text", a, string.Join(" | ", StringsOf(Native.Str(a[3]))));
                 return 1;
             };
             _services["IProgressMonitor_SetMajorMessage"] = a => Progress("task " + Native.Str(a[1]));
