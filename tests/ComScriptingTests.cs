@@ -27,10 +27,7 @@ namespace Prireza.Tests
         [SetUp]
         public void SetUp()
         {
-            _host = Host.Start();
-            _host.Out = TextWriter.Null;
-            _host.Messages.Clear();
-            _host.Application.Desktop.Projects.Clear();
+            _host = PluginCoreTests.QuietHost();
             _scope = COMUtil.GetNewCOMObjectScope(COMUtil.PInvokeProxyAPI);
             _desktop = COMUtil.CreateObject(COMUtil.PInvokeProxyAPI, _scope, "PrirezaHost.Desktop");
             _engine = new PythonScriptingEngine(null);

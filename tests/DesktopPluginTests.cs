@@ -24,10 +24,7 @@ namespace Prireza.Tests
         [SetUp]
         public void SetUp()
         {
-            _host = Host.Start();
-            _host.Out = TextWriter.Null;
-            _host.Messages.Clear();
-            _host.Application.Desktop.Projects.Clear();
+            _host = PluginCoreTests.QuietHost();
             Assert.That(_host.Run("load-plugin " + Host.DesktopPlugin), Is.EqualTo("load-plugin: true"));
         }
 

@@ -21,6 +21,18 @@ namespace Prireza.Tests
             return Path.GetFullPath(Path.Combine(Host.ExeDir, "..", "examples", name));
         }
 
+        /// <summary>The started host, printing nothing, in its default domain, with no messages, outputs or projects left.</summary>
+        public static Host QuietHost()
+        {
+            Host host = Host.Start();
+            host.Out = TextWriter.Null;
+            host.Domain = host.DefaultDomain;
+            host.Messages.Clear();
+            host.Outputs.Clear();
+            host.Application.Desktop.Projects.Clear();
+            return host;
+        }
+
         /// <summary>Writes a temporary file and returns its path.</summary>
         public static string TempFile(string name, string text)
         {
@@ -34,10 +46,7 @@ namespace Prireza.Tests
         [SetUp]
         public void SetUp()
         {
-            _host = Host.Start();
-            _host.Out = TextWriter.Null;
-            _host.Domain = _host.DefaultDomain;
-            _host.Messages.Clear();
+            _host = PluginCoreTests.QuietHost();
         }
 
         [Test]

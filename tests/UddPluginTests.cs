@@ -25,9 +25,7 @@ namespace Prireza.Tests
         [SetUp]
         public void SetUp()
         {
-            _host = Host.Start();
-            _host.Out = TextWriter.Null;
-            _host.Messages.Clear();
+            _host = PluginCoreTests.QuietHost();
             _ext = PluginCoreTests.Example("udd_extension.py");
             _dir = Path.Combine(Path.GetTempPath(), "prireza-tests", "udd");
             if (Directory.Exists(_dir))

@@ -23,10 +23,7 @@ namespace Prireza.Tests
         [SetUp]
         public void SetUp()
         {
-            _host = Host.Start();
-            _host.Out = TextWriter.Null;
-            _host.Messages.Clear();
-            _host.Outputs.Clear();
+            _host = PluginCoreTests.QuietHost();
             _ext = PluginCoreTests.Example("udo_extension.py");
             Assert.That(_host.Run("load-ext " + _ext + " " + Host.UdoPlugin), Does.StartWith("load-ext: true description \"Sum of the real probe"));
         }
