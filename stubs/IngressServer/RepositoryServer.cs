@@ -438,10 +438,14 @@ namespace IngressServer
         /// <summary>By query terms, or by example: every property the example object has must be equal.</summary>
         private Variant Results(Query query, ModelObject example)
         {
-            if (example != null)
-                return Results(i => example.Properties.All(p => Value(Answer(i), p.Key) != null && Value(Answer(i), p.Key).Equals(p.Value)));
-            Func<Item, Query.Term, bool> holds = (i, t) => Holds(Value(Answer(i), t.Property), t.Condition, t.Value);
-            return Results(i => query.Match == QueryMatch.ALL ? query.Terms.All(t => holds(i, t)) : query.Terms.Any(t => holds(i, t)));
+            return Results(i =>
+            {
+                ModelObject o = Answer(i);
+                if (example != null)
+                    return example.Properties.All(p => { Variant v = Value(o, p.Key); return v != null && v.Equals(p.Value); });
+                Func<Query.Term, bool> holds = t => Holds(Value(o, t.Property), t.Condition, t.Value);
+                return query.Match == QueryMatch.ALL ? query.Terms.All(holds) : query.Terms.Any(holds);
+            });
         }
 
         private static Variant Value(ModelObject o, string property)
