@@ -89,6 +89,7 @@ namespace Prireza.Tests
         {
             string ext = Path.Combine(Host.ExeDir, "ExampleUdoExtension.dll");
             Assert.That(_host.Run("load-ext " + ext + " " + Host.UdoPlugin), Does.StartWith("load-ext: true"));
+            Assert.That(_host.Run("udo sweep-names " + ext), Does.StartWith("udo: sweep-names true"));
             Assert.That(_host.Run("udo compute " + ext + " " + PluginCoreTests.Example("udo_data.txt")), Is.EqualTo("udo: compute true"));
             Assert.That(_host.Outputs, Has.Member("[output] double Product (): 5 2 30"));
         }

@@ -18,6 +18,8 @@ namespace Examples
 
         public override string GetUDSDescription() { return ".NET example: real probe times magnitude of complex probe"; }
 
+        public override IEnumerable<string> GetUDSSweepNames() { return new string[0]; }
+
         public override IEnumerable<string> GetCategoryNames() { return new[] { "Results" }; }
 
         public override IEnumerable<string> GetQuantityNames(string categoryName) { return new[] { "Product" }; }
