@@ -194,7 +194,7 @@ namespace PrirezaHost
             {
                 DocumentData.Solution s = SolutionNamed(a[2]);
                 return Reply(a[1], s == null ? null : "<PropList>" + string.Concat(s.Parameters.Select(p =>
-                    "<Property><Name>" + Xml(p[0]) + "</Name><Description></Description><PropertyType>0</PropertyType><Value>" + Xml(p[1]) +
+                    "<Property><Name>" + Xml(p[0]) + "</Name><Description></Description><PropertyType>0</PropertyType><Value>" + ValueSI(p) +
                     "</Value><Units>" + (p.Length > 2 ? Xml(p[2]) : "") + "</Units></Property>")) + "</PropList>");
             };
             _services["IUDDInputHelper_GetUDSProbes"] = a =>
@@ -208,6 +208,15 @@ namespace PrirezaHost
                 DocumentData.Solution s = SolutionNamed(a[2]);
                 return Reply(a[1], s == null ? null : "<StringMap>" + string.Concat(s.Variables.Select(v => "<" + v.Key + ">" + Xml(v.Value) + "</" + v.Key + ">")) + "</StringMap>");
             };
+        }
+
+        /// <summary>A solution parameter's value in SI (a property list holds that), converted from its unit with the units table.</summary>
+        private static string ValueSI(string[] parameter)
+        {
+            double value = double.Parse(parameter[1], System.Globalization.CultureInfo.InvariantCulture);
+            if (parameter.Length > 2)
+                Units.ToSI(parameter[2], ref value);
+            return Numbers(new[] { value });
         }
 
         /// <summary>"udd CALLBACK EXTENSION [ARGS]": one document callback for a loaded extension, printing what comes back.</summary>
