@@ -106,6 +106,7 @@ namespace Prireza.Tests
             alice.SendChanges(LocalFile("a.txt", "one"), "/P/a.txt");
             ModelObject a = alice.FindByPath("/P/a.txt");
             Assert.That(a.GetCheckinStatus(), Is.EqualTo(CheckinStatus.CHECKIN_DISABLED));
+            Assert.That(a.IsUnderVersionControl() || a.IsModified(), Is.False);
             a = alice.AddToVersionControl(a, false);
             Assert.That(a.IsUnderVersionControl(), Is.True);
             Assert.That(a.GetCheckinStatus(), Is.EqualTo(CheckinStatus.CHECKED_IN));

@@ -400,11 +400,10 @@ namespace IngressServer
             p["__isInternal__"] = VariantFactory.CreateVariant(false);
             p["perishable"] = VariantFactory.CreateVariant(p.ContainsKey("perishable") && p["perishable"].GetBoolean());
             p["lifecycleStage"] = VariantFactory.CreateVariant("");
-            if (item.Versioned)
-            {
-                p["__vm-voi__"] = VariantFactory.CreateVariant(item.Object.ArchiveId);
-                p["__vm-modifiedFromBaseline__"] = VariantFactory.CreateVariant(item.Owner != "" && !item.Locked);
-            }
+            p["__vm-voi__"] = VariantFactory.CreateVariant(item.Versioned ? item.Object.ArchiveId : "");
+            p["__vm-modifiedFromBaseline__"] = VariantFactory.CreateVariant(item.Versioned && item.Owner != "" && !item.Locked);
+            p["expirationDate"] = p.ContainsKey("expirationDate") ? p["expirationDate"] : new Variant(VariantDataType.DATE, DateTime.MaxValue);
+            p["updateExpirationOnMod"] = VariantFactory.CreateVariant(p.ContainsKey("updateExpirationOnMod") && p["updateExpirationOnMod"].GetBoolean());
             if (item.Object.Path != "/")
                 o.Parent = com.melmedex.ingress.connector.model.Reference.CreateReference(com.melmedex.ingress.connector.model.Reference.CreateReferenceData(Find(ParentOf(item.Object.Path)).Object));
             o.Spec = _specs[item.Type];
