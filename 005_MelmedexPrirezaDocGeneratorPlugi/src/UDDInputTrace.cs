@@ -124,10 +124,10 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
                     setAsciiStringReturnValue, setAsciiStringReturnValue1,
                     Name());
             }
-            if (xDataReturnValue.DoubleVectorReturnValue == null ||
-                yDataReturnValue.DoubleVectorReturnValue == null)
+            if (xDataReturnValue.StringReturnValue == null ||
+                yDataReturnValue.StringReturnValue == null)
             {
-                NGDesktop.LogError("Got null for double X, Y data \n");
+                NGDesktop.LogError("Got null for text X, Y data \n");
             }
             return GetTextData(xDataReturnValue,yDataReturnValue);
         }
@@ -153,10 +153,10 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
                     setAsciiStringReturnValue, setAsciiStringReturnValue1,
                     Name(), variationStr);
             }
-            if (xDataReturnValue.DoubleVectorReturnValue == null ||
-                yDataReturnValue.DoubleVectorReturnValue == null)
+            if (xDataReturnValue.StringReturnValue == null ||
+                yDataReturnValue.StringReturnValue == null)
             {
-                NGDesktop.LogError("Got null for double X, Y data \n");
+                NGDesktop.LogError("Got null for text X, Y data \n");
             }
             return GetTextData(xDataReturnValue, yDataReturnValue);
         }
