@@ -1,5 +1,5 @@
 // Stand-in for the engine (another program that cannot be had): connects to the EKM server's pipe,
-// sends each message it is given, prints what it receives, and stops on "Stop Engine".
+// sends each message it is given (until the server closes its end), prints what it receives, and stops on "Stop Engine".
 using System;
 using System.IO.Pipes;
 using System.Text;
@@ -14,13 +14,21 @@ namespace EkmEngine
             {
                 pipe.Connect(30000);
                 Console.WriteLine("engine: connected");
-                foreach (string message in messages)
+                try
                 {
-                    byte[] bytes = Encoding.UTF8.GetBytes(message);
-                    pipe.Write(bytes, 0, bytes.Length);
-                    pipe.Flush();
-                    Console.WriteLine("engine: sent " + message);
-                    System.Threading.Thread.Sleep(200);
+                    foreach (string message in messages)
+                    {
+                        byte[] bytes = Encoding.UTF8.GetBytes(message);
+                        pipe.Write(bytes, 0, bytes.Length);
+                        pipe.Flush();
+                        Console.WriteLine("engine: sent " + message);
+                        System.Threading.Thread.Sleep(200);
+                    }
+                }
+                catch (System.IO.IOException)
+                {
+                    // The server has stopped reading and closed its end; what it sent before is still there to read.
+                    Console.WriteLine("engine: the server no longer reads");
                 }
                 byte[] buffer = new byte[4096];
                 int count;
