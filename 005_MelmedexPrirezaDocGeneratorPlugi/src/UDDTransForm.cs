@@ -23,7 +23,10 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
         public static void LoadXslCompiledTransform(XslCompiledTransform transformObject, String xslFile)
         {
             //load the XSL Compiled Transform with the specified XSL File; on Linux xsltproc transforms instead
-            if (IsLinux) return;
+            if (IsLinux)
+            {
+                return;
+            }
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.ProhibitDtd = false;
             settings.ConformanceLevel = System.Xml.ConformanceLevel.Auto;

@@ -136,7 +136,10 @@ namespace Melmedex.Prireza.PluginCoreDotNet
         lock (_gAppDomainLock)
         {
           newAppDomain = AppDomain.CreateDomain(appDomainName);
-          newAppDomain.DoCallBack(() => Init(""));
+          newAppDomain.DoCallBack(delegate()
+                                  {
+                                    Init("");
+                                  });
           _gCreatedAppDomainMap[newAppDomain.Id] = newAppDomain;
           return newAppDomain.Id;
         }

@@ -209,10 +209,13 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting {
                 ScriptSource source = _scriptEngine.CreateScriptSourceFromFile(fileName);
                 ExecuteScriptSource(newScope, source);
                 // Classes the file defines in a customized scope stay reachable as globals (extension classes are looked up there).
-                if (newScope != _mainScriptScope)
-                    foreach (KeyValuePair<string, object> item in newScope.GetItems())
-                        if (item.Value is PythonType)
+                if (newScope != _mainScriptScope) {
+                    foreach (KeyValuePair<string, object> item in newScope.GetItems()) {
+                        if (item.Value is PythonType) {
                             _mainScriptScope.SetVariable(item.Key, item.Value);
+                        }
+                    }
+                }
             }
             catch (SystemExitException) {
                 throw new ScriptingExitException();

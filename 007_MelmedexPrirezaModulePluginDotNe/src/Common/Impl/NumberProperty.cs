@@ -38,7 +38,7 @@ namespace Melmedex.Prireza.ModulePluginDotNet.Common.Impl
       System.String units = null;
       if (Q3D.ParseNumberAsDouble(numberWithUnits, ref dNum, out units))
       {
-        this.m_value = string.IsNullOrEmpty(units) ? dNum : Q3D.ToSI(units, dNum);
+        this.m_value = System.String.IsNullOrEmpty(units) ? dNum : Q3D.ToSI(units, dNum);
         this.m_units = units;
       }
       else
