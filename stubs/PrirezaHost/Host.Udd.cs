@@ -107,7 +107,7 @@ namespace PrirezaHost
 
         private long Doubles(long callback, string[] values)
         {
-            SetDoubles(callback, values.Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray());
+            SetDoubles(callback, ProbeData.Numbers(values, 0));
             return 1;
         }
 
@@ -160,8 +160,7 @@ namespace PrirezaHost
             {
                 List<Dictionary<string, string>> variations;
                 Documents.Variations.TryGetValue(Native.Str(a[2]), out variations);
-                return Reply(a[1], "<StringList>" + string.Concat((variations ?? new List<Dictionary<string, string>>()).Select(v =>
-                    "<StringMap>" + string.Concat(v.Select(kv => "<" + kv.Key + ">" + Xml(kv.Value) + "</" + kv.Key + ">")) + "</StringMap>")) + "</StringList>");
+                return Reply(a[1], "<StringList>" + string.Concat((variations ?? new List<Dictionary<string, string>>()).Select(StringMapXml)) + "</StringList>");
             };
             _services["IUDDInput_GetImage"] = a =>
             {
@@ -206,7 +205,7 @@ namespace PrirezaHost
             _services["IUDDInputHelper_GetUDSVariableValues"] = a =>
             {
                 DocumentData.Solution s = SolutionNamed(a[2]);
-                return Reply(a[1], s == null ? null : "<StringMap>" + string.Concat(s.Variables.Select(v => "<" + v.Key + ">" + Xml(v.Value) + "</" + v.Key + ">")) + "</StringMap>");
+                return Reply(a[1], s == null ? null : StringMapXml(s.Variables));
             };
         }
 

@@ -84,6 +84,11 @@ namespace PrirezaHost
             return "<StringList>" + string.Concat(items.Select(i => "<string>" + Xml(i) + "</string>")) + "</StringList>";
         }
 
+        public static string StringMapXml(IEnumerable<KeyValuePair<string, string>> items)
+        {
+            return "<StringMap>" + string.Concat(items.Select(i => "<" + i.Key + ">" + Xml(i.Value) + "</" + i.Key + ">")) + "</StringMap>";
+        }
+
         private static string Numbers(IEnumerable<double> values)
         {
             return string.Join(" ", values.Select(v => v.ToString("R", CultureInfo.InvariantCulture)));
@@ -140,25 +145,19 @@ namespace PrirezaHost
                 SetDoubles(a[1], values);
                 return 1;
             };
-            _services["IUDSInputData_GetDoubleProbeData"] = a =>
+            Func<Dictionary<string, double[]>, long[], long> probeData = (probes, a) =>
             {
                 double[] values;
-                if (!Input(a[0]).Real.TryGetValue(Native.Str(a[2]), out values))
+                if (!probes.TryGetValue(Native.Str(a[2]), out values))
                     return 0;
                 SetDoubles(a[1], values);
                 return 1;
             };
-            _services["IUDSInputData_GetComplexProbeData"] = a =>
-            {
-                double[] values;
-                if (!Input(a[0]).Complex.TryGetValue(Native.Str(a[2]), out values))
-                    return 0;
-                SetDoubles(a[1], values);
-                return 1;
-            };
+            _services["IUDSInputData_GetDoubleProbeData"] = a => probeData(Input(a[0]).Real, a);
+            _services["IUDSInputData_GetComplexProbeData"] = a => probeData(Input(a[0]).Complex, a);
             _services["IUDSInputData_GetVariableValues"] = a =>
             {
-                Native.SetString(a[1], "<StringMap>" + string.Concat(Input(a[0]).Variables.Select(v => "<" + v.Key + ">" + Xml(v.Value) + "</" + v.Key + ">")) + "</StringMap>");
+                Native.SetString(a[1], StringMapXml(Input(a[0]).Variables));
                 return 1;
             };
             _services["IUDSInputData_GetInterpolationOrdersData"] = a =>
