@@ -122,7 +122,7 @@ namespace Prireza.Tests
             Plane3f fromPoints = new Plane3f(new Vector3f(0, 0, 2), new Vector3f(1, 0, 2), new Vector3f(0, 1, 2));
             Assert.That(new[] { fromPoints.A, fromPoints.B, fromPoints.C, fromPoints.D }, Is.EqualTo(new[] { 0f, 0f, 1f, 2f }));
             Plane3f fromNormal = new Plane3f(new Vector3f(0, 0, 3), new Vector3f(5, 5, 2));
-            Plane3f fromCoefficients = new Plane3f(0, 0, 3, 2);
+            Plane3f fromCoefficients = new Plane3f(0, 0, 3, 6); // 3z = 6 is z = 2
             Plane3f fromNormalAndD = new Plane3f(new Vector3f(0, 0, 3), 2);
             Plane3f copy = new Plane3f(fromNormal);
             foreach (Plane3f p in new[] { fromNormal, fromCoefficients, fromNormalAndD, copy })

@@ -7,25 +7,31 @@ namespace Melmedex.Math
         // Data are stored in column major order.
         private float[] _entries = new float[16];
 
-        public static readonly Matrix4x4f Identity = new Matrix4x4f(
+        private static readonly float[] IdentityEntries =
             new float[16]
             {
                 1, 0, 0, 0,
                 0, 1, 0, 0,
                 0, 0, 1, 0,
                 0, 0, 0, 1
-            });
+            };
+
+        // A new identity matrix each time, so that no caller can change the one the constructors start from.
+        public static Matrix4x4f Identity
+        {
+            get { return new Matrix4x4f(IdentityEntries); }
+        }
 
         public Matrix4x4f()
         {
-            Identity._entries.CopyTo(_entries, 0);
+            IdentityEntries.CopyTo(_entries, 0);
         }
 
         public Matrix4x4f(float[] entries)
         {
             if (entries == null || entries.Length > 16)
             {
-                Identity._entries.CopyTo(_entries, 0);
+                IdentityEntries.CopyTo(_entries, 0);
             }
             else
             {
@@ -37,7 +43,7 @@ namespace Melmedex.Math
         {
             if (m44 == null)
             {
-                Identity._entries.CopyTo(_entries, 0);
+                IdentityEntries.CopyTo(_entries, 0);
             }
             else
             {

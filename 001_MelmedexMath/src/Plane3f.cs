@@ -20,8 +20,9 @@ namespace Melmedex.Math
             this.Normal.X = a;
             this.Normal.Y = b;
             this.Normal.Z = c;
+            float length = (float)System.Math.Sqrt(this.Normal.DotProduct(this.Normal));
             this.Normal.Normalize();
-            this.D = d;
+            this.D = length > 0 ? d / length : d;
         }
 
         public Plane3f(Vector3f normal, Vector3f point)
