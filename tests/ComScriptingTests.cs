@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using Melmedex.Prireza.CoreCOMScripting.COM;
 using Melmedex.Prireza.CoreCOMScripting.Communication;
@@ -92,13 +93,37 @@ namespace Prireza.Tests
         public void DictAndListArgumentsArePackedAsNestedVariantArrays()
         {
             _engine.Execute("d = oDesktop.NewProject().InsertDesign('HFSS', 'D1')\n" +
-                            "d.ChangeProperty({'NAME': 'AllTabs', 'Value#2': 'b', 'Value#1': 'a', 'Inner': {'On': True}})\n" +
+                            "d.ChangeProperty({'NAME': 'AllTabs', 'Value#10': 'b', 'Value#1': 'a', 'Value#2': 'c', 'Inner': {'On': True}})\n" +
                             "last = d.GetLastChange()\n" +
                             "d.ChangeProperty(['NAME:Edit', 'Count:=', 3, ['NAME:Sub', 'x:=', '1mm']])");
-            Assert.That(Eval("str(last)"), Is.EqualTo("['NAME:AllTabs', 'Inner:=', ['On:=', True], 'Value:=', 'a', 'Value:=', 'b']"));
+            Assert.That(Eval("str(last)"), Is.EqualTo("['NAME:AllTabs', 'Inner:=', ['On:=', True], 'Value:=', 'a', 'Value:=', 'c', 'Value:=', 'b']"));
             Assert.That(_host.Application.Desktop.ActiveProject.Designs[0].LastChange, Is.EqualTo(new object[] {
                 "NAME:Edit", "Count:=", 3, new object[] { "NAME:Sub", "x:=", "1mm" } }));
             Assert.That(() => _engine.Execute("d.ChangeProperty({1: 'x'})"), Throws.Exception.With.Message.Contains("only have string keys"));
+        }
+
+        [Test]
+        public void CallsFromTheCommandWindowThreadRunOnTheMainThreadAndTheirFailureIsReturned()
+        {
+            bool? result = null;
+            int ranOn = -1;
+            Thread window = new Thread(() =>
+            {
+                CommandWndThreadHandler.CommandWndThreadID = Thread.CurrentThread.ManagedThreadId;
+                result = CommandWndThreadHandler.ExecuteFunction(() =>
+                {
+                    ranOn = Thread.CurrentThread.ManagedThreadId;
+                    throw new InvalidOperationException("failed on the main thread");
+                });
+            });
+            window.IsBackground = true;
+            window.Start();
+            DateTime until = DateTime.Now.AddSeconds(10);
+            _host.ServePostedCalls(() => result != null || DateTime.Now > until);
+            CommandWndThreadHandler.CommandWndThreadID = -1;
+            Assert.That(ranOn, Is.EqualTo(Thread.CurrentThread.ManagedThreadId));
+            Assert.That(result, Is.False);
+            Assert.That(_host.Messages.Last(), Does.Contain("failed on the main thread"));
         }
 
         /// <summary>Forwards marshalled calls to the host through the same entry points the P/Invoke proxy uses.</summary>
@@ -157,6 +182,8 @@ namespace Prireza.Tests
             project.Dispose();
             project.Dispose();
             Assert.That(_host.HandleCount(_scope), Is.EqualTo(1));
+            string xml;
+            Assert.That(COMUtil.PInvokeProxyAPI.GetIDispatchDefinition(_scope, project.DispatchHandle, out xml), Is.False, "a released handle has no definition");
             Assert.That(() => _engine.Execute("p.GetName()"), Throws.Exception.With.Message.Contains("released"));
             COMUtil.ReleaseCOMObjectScope(COMUtil.PInvokeProxyAPI, _scope);
             Assert.That(_host.HandleCount(_scope), Is.EqualTo(0));

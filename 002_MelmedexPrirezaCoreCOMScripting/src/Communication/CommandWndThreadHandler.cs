@@ -33,13 +33,25 @@ namespace Melmedex.Prireza.CoreCOMScripting.Communication
             {
                 if (NeedToSwitchToMainThread())
                 {
+                    Exception failure = null;
                     Action lambda = delegate()
                     {
-                        theFunction();
+                        try
+                        {
+                            theFunction();
+                        }
+                        catch (Exception e)
+                        {
+                            failure = e;
+                        }
                         SetEvent();
                     };
 
                     PostMessageAndWait(lambda);
+                    if (failure != null)
+                    {
+                        throw failure;
+                    }
                 }
                 else
                 {

@@ -123,14 +123,15 @@ namespace Melmedex.Prireza.CoreCOMScripting.Communication
     {
       ReturnValueCapturer stringCapturer = new ReturnValueCapturer();
 
+      bool bOk = false;
       Action f = () =>
       {
         if (MarshalUtil.SupportUnicode)
-          UnicodeInterfacer.GetIDispatchInfo(scopeID, iDispatchID, stringCapturer.SetString);
+          bOk = UnicodeInterfacer.GetIDispatchInfo(scopeID, iDispatchID, stringCapturer.SetString);
         else
-          AsciiInterfacer.GetIDispatchInfo(scopeID, iDispatchID, stringCapturer.SetString);
+          bOk = AsciiInterfacer.GetIDispatchInfo(scopeID, iDispatchID, stringCapturer.SetString);
       };
-      if (CommandWndThreadHandler.ExecuteFunction(f))
+      if (CommandWndThreadHandler.ExecuteFunction(f) && bOk)
       {
         dispatchInfoXML = stringCapturer.StringReturnValue;
         return true;

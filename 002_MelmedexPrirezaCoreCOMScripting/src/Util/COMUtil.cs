@@ -124,7 +124,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Util
                 case EVartype.VT_LPWSTR: return "string";
 
                 case EVartype.VT_RECORD: return "VT_RECORD";
-                case EVartype.VT_INT_PTR: return "VT_PTR";
+                case EVartype.VT_INT_PTR: return "VT_INT_PTR";
                 case EVartype.VT_UINT_PTR: return "VT_UINT_PTR";
                 case EVartype.VT_FILETIME: return "VT_FILETIME";
                 case EVartype.VT_BLOB: return "VT_BLOB";

@@ -589,7 +589,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Util
 					continue;
 				}
 				List<VariantBlock> curr_out_params = outParams;
-				Match m = Regex.Match(key, @"^([a-zA-Z].*?)#(\d)+$");
+				Match m = Regex.Match(key, @"^([a-zA-Z].*?)#(\d+)$");
 				if (m.Success)
 				{
 					// For keys like XXXScriptVariant#1, the entries are gathered per

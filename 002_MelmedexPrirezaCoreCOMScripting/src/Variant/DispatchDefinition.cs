@@ -59,6 +59,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Variant
             if (!_funcMap.ContainsKey(funcDef.Name))
                 _funcMap[funcDef.Name] = new List<DispatchFunctionDefinition>();
             _funcMap[funcDef.Name].Add(funcDef);
+            _sortedFunctionNames = null;
         }
 
         /// <summary>
