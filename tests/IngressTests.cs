@@ -213,6 +213,9 @@ namespace Prireza.Tests
             Assert.That(copy.GetChild("Q").HasChild("deep.txt"), Is.True);
             Assert.That(copy.GetDescendent("Q/none"), Is.Null);
             Assert.That(deep.GetComparisonFormats(new List<ModelObject> { deep }), Is.EquivalentTo(new[] { "binary", "txt" }));
+            ModelObject stub = copy.GetChild("Q");
+            Assert.That(stub.GetTypeName(), Is.EqualTo("Container"), "a child stub keeps the type name of its reference");
+            Assert.That(stub.GetComparisonFormats(new List<ModelObject> { stub }), Is.Empty, "an object not read from the server has no formats");
         }
 
         // ---- rules ----

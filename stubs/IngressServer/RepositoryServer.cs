@@ -203,6 +203,7 @@ namespace IngressServer
             o.Path = path;
             o.SetFile(type == "File");
             o.SetContainer(type == "Container");
+            o.Typename = type;
             Item item = new Item { Object = o, Type = type, Created = DateTime.Now, Creator = user };
             item.Modified = item.Created;
             item.ModifiedBy = user;
@@ -400,8 +401,11 @@ namespace IngressServer
             p["__isInternal__"] = VariantFactory.CreateVariant(false);
             p["perishable"] = VariantFactory.CreateVariant(p.ContainsKey("perishable") && p["perishable"].GetBoolean());
             p["lifecycleStage"] = VariantFactory.CreateVariant("");
-            p["__vm-voi__"] = VariantFactory.CreateVariant(item.Versioned ? item.Object.ArchiveId : "");
-            p["__vm-modifiedFromBaseline__"] = VariantFactory.CreateVariant(item.Versioned && item.Owner != "" && !item.Locked);
+            if (item.Versioned)
+            {
+                p["__vm-voi__"] = VariantFactory.CreateVariant(item.Object.ArchiveId);
+                p["__vm-modifiedFromBaseline__"] = VariantFactory.CreateVariant(item.Owner != "" && !item.Locked);
+            }
             p["expirationDate"] = p.ContainsKey("expirationDate") ? p["expirationDate"] : new Variant(VariantDataType.DATE, DateTime.MaxValue);
             p["updateExpirationOnMod"] = VariantFactory.CreateVariant(p.ContainsKey("updateExpirationOnMod") && p["updateExpirationOnMod"].GetBoolean());
             if (item.Object.Path != "/")

@@ -583,7 +583,7 @@ namespace com.melmedex.ingress.connector
 
             Variant response = this.ExecuteOperation(GET_SERVER_VERSION, args);
 
-            string retval = response.Value != null ? response.GetString() : null;
+            string retval = response != null && response.Value != null ? response.GetString() : null;
             return retval;
         }
 
@@ -595,7 +595,7 @@ namespace com.melmedex.ingress.connector
 
             Variant response = this.ExecuteOperation(GET_WORKSPACES, args);
 
-            List<string> retval = response.Value != null ? response.GetStringList() : new List<string>();
+            List<string> retval = response != null && response.Value != null ? response.GetStringList() : new List<string>();
             return retval;
         }
 

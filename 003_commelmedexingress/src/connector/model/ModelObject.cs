@@ -275,15 +275,15 @@ namespace com.melmedex.ingress.connector.model {
         /// <summary>
         /// For each object whose ArchiveId equals this one, adds this object's
         /// Data.comparisonFormats. Any other object is asked for its own formats by calling this
-        /// method with a one-element list, where the ids match and its own Data is used. The result
-        /// is the union of all sets, not their intersection.
+        /// method with a one-element list, where the ids match and its own Data is used; an object not
+        /// read from the server has none. The result is the union of all sets, not their intersection.
         /// </summary>
         public HashSet<String> GetComparisonFormats(List<ModelObject> objsToCompare) {
             HashSet<String> commonComparisonFormats = new HashSet<string>();
 
             foreach (ModelObject obj in objsToCompare) {
                 if (obj.ArchiveId.Equals(ArchiveId)) {
-                    commonComparisonFormats.UnionWith(Data.comparisonFormats);
+                    commonComparisonFormats.UnionWith(Data != null ? Data.comparisonFormats : new String[0]);
                 } else {
                     List<ModelObject> nestedObjsToCompare = new List<ModelObject>();
                     nestedObjsToCompare.Add(obj);
@@ -356,10 +356,10 @@ namespace com.melmedex.ingress.connector.model {
 
         /// <summary>
         /// Prefers the spec's type name. Typename, which CreateChildren fills for children, is used
-        /// only when Spec is null.
+        /// when Spec is null or names no type.
         /// </summary>
         public String GetTypeName() {
-            return (Spec != null) ? Spec.TypeName : Typename;
+            return (Spec != null && Spec.TypeName != null) ? Spec.TypeName : Typename;
         }
 
         public Boolean HasChild(String name) {
@@ -387,7 +387,7 @@ namespace com.melmedex.ingress.connector.model {
         }
 
         public Boolean IsArchived() {
-            return this.ArchiveId != null;
+            return !String.IsNullOrEmpty(this.ArchiveId);
         }
 
         public Boolean IsContainer() {
@@ -421,7 +421,8 @@ namespace com.melmedex.ingress.connector.model {
         }
 
         public Boolean IsModified() {
-            Variant variant = Properties["__vm-modifiedFromBaseline__"];
+            Variant variant;
+            Properties.TryGetValue("__vm-modifiedFromBaseline__", out variant);
             return variant != null ? variant.GetBoolean() : false;
         }
 
@@ -433,7 +434,8 @@ namespace com.melmedex.ingress.connector.model {
             // An object counts as versioned when __vm-voi__ has non-blank text and its path is
             // outside the versions area. With a voi, path "/a/x" gives true and
             // "/System/Versions/x" gives false.
-            Variant v = Properties["__vm-voi__"];
+            Variant v;
+            Properties.TryGetValue("__vm-voi__", out v);
             String voi = v != null ? v.ToString() : null;
             Boolean result = false;
             if (voi != null && !voi.Trim().Length.Equals(0)) {

@@ -88,7 +88,7 @@ namespace com.melmedex.ingress.connector.model.spec {
 
             ModelScript other = (ModelScript)obj;
 
-            if (!scriptLanguage.Equals(other.scriptLanguage))
+            if (!String.Equals(scriptLanguage, other.scriptLanguage))
                 return false;
             if (!String.Equals(script, other.script))
                 return false;

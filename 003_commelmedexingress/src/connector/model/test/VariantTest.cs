@@ -84,6 +84,8 @@ namespace com.melmedex.ingress.connector.model.test
 			// l1 and l2 hold true, true, false, while l3 differs only in its second entry.
 			NUnit.Framework.Assert.AreEqual(l1, l2);
 			NUnit.Framework.Assert.AreNotEqual(l1, l3);
+			NUnit.Framework.Assert.AreEqual(v1, v2);
+			NUnit.Framework.Assert.AreNotEqual(v1, v3);
 		}
 
 		/// <summary>
