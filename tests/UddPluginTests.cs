@@ -149,6 +149,9 @@ namespace Prireza.Tests
             t.SetQuote();
             s.AddText("italic").SetEmphasisItalic();
             s.AddText("to S").SetLink("sec");
+            IUDDText restyled = s.AddText("restyled");
+            restyled.SetEmphasis();
+            restyled.SetEmphasisBold();
             IUDDTableGroup group = s.AddTable("Tab").AddTableGroup(3);
             group.SetColumnWidth(1, "2*");
             IUDDTableRow row = group.AddContent(2);
@@ -156,6 +159,9 @@ namespace Prireza.Tests
             Assert.That(row.AddSpanningRows(0, 1, 2, "too deep"), Is.Null, "spans past the last sub-row are refused");
             Assert.That(row.Add(0, 5, "no such sub-row"), Is.Null);
             row.Add(1, 1, 2.5).SetColor("red");
+            IUDDTextElement styled = row.Add(2, 0, "styled");
+            styled.SetEmphasisItalic();
+            styled.SetEmphasisBold();
             IUDDImage image = s.AddImage("Pic", "/p/pic.png");
             image.SetSize("3cm", "2cm");
             Assert.That(g.Write(false), Is.True);
@@ -167,6 +173,8 @@ namespace Prireza.Tests
             ns.AddNamespace("d", UDDGenerator.xmlns);
             Assert.That(doc.SelectSingleNode("//d:quote", ns).InnerText, Is.EqualTo("quoted"));
             Assert.That(doc.SelectSingleNode("//d:emphasis[@role='italic']", ns), Is.Not.Null);
+            Assert.That(doc.SelectNodes("//d:emphasis[@role='bold']", ns).Cast<XmlNode>().Select(n => n.InnerText), Is.EqualTo(new[] { "restyled", "styled" }));
+            Assert.That(doc.SelectNodes("//d:emphasis//d:emphasis", ns).Count, Is.EqualTo(0), "a second style changes the emphasis, it adds none");
             Assert.That(doc.SelectSingleNode("//d:link/@linkend", ns).Value, Is.EqualTo("sec"));
             Assert.That(doc.SelectSingleNode("//d:tgroup/@cols", ns).Value, Is.EqualTo("3"));
             Assert.That(doc.SelectSingleNode("//d:colspec[@colnum='1']/@colwidth", ns).Value, Is.EqualTo("2*"));
@@ -174,6 +182,7 @@ namespace Prireza.Tests
             Assert.That(new[] { wide.Attributes["namest"].Value, wide.Attributes["nameend"].Value, wide.InnerText }, Is.EqualTo(new[] { "0", "2", "wide" }));
             XmlNode value = doc.SelectSingleNode("//d:tbody/d:row[2]/d:entry[1]", ns);
             Assert.That(value.InnerText, Is.EqualTo("2.5"));
+            Assert.That(value.Attributes["colname"].Value, Is.EqualTo("1"), "the first entry of a sub-row in column 1");
             Assert.That(value.SelectSingleNode("processing-instruction('dbfo')").Value, Is.EqualTo("bgcolor=\"#FF0000\""));
             XmlNode data = doc.SelectSingleNode("//d:imagedata", ns);
             Assert.That(new[] { data.Attributes["fileref"].Value, data.Attributes["width"].Value, data.Attributes["depth"].Value }, Is.EqualTo(new[] { "/p/pic.png", "3cm", "2cm" }));

@@ -156,9 +156,15 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             // write the file
 
             XmlTextWriter writer = new XmlTextWriter(OutputFile, null);
-            writer.Formatting = Formatting.Indented;
-            this.Save(writer);
-            writer.Close();
+            try
+            {
+                writer.Formatting = Formatting.Indented;
+                this.Save(writer);
+            }
+            finally
+            {
+                writer.Close();
+            }
 
             return true;
         }

@@ -36,8 +36,14 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             XsltSettings xsltsettings = new XsltSettings(true, false);
             XmlUrlResolver xmlresolver = new XmlUrlResolver();
             xmlresolver.Credentials = CredentialCache.DefaultCredentials;
-            transformObject.Load(reader, xsltsettings, xmlresolver);
-            reader.Close();
+            try
+            {
+                transformObject.Load(reader, xsltsettings, xmlresolver);
+            }
+            finally
+            {
+                reader.Close();
+            }
         }
 
         public static void WriteHTML(XslCompiledTransform transformObject, String xslHtml, String xmlFile, String htmlFile)
@@ -46,8 +52,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             {
                 string proc = "xsltproc";
                 string args = "-o \"" + htmlFile + "\" \"" + xslHtml + "\" \"" + xmlFile + "\"";
-                RunExternalProc(proc, args);
-                if (!File.Exists(htmlFile))
+                if (RunExternalProc(proc, args) != 0 || !File.Exists(htmlFile))
                 {
                     NGDesktop.AddErrorMessage(
                         "Melmedex.Prireza.DocGeneratorPluginDotNet.Plugin.GenerateFuncImpl - " +
@@ -71,10 +76,15 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 
                 XmlReader xmlreader = XmlReader.Create(xmlFile, xmlreadersettings);
                 XmlWriter xmlwriter = XmlWriter.Create(htmlFile, xmlwritersettings);
-                transformObject.Transform(xmlreader, xmlwriter);
-
-                xmlreader.Close();
-                xmlwriter.Close();
+                try
+                {
+                    transformObject.Transform(xmlreader, xmlwriter);
+                }
+                finally
+                {
+                    xmlreader.Close();
+                    xmlwriter.Close();
+                }
             }
         }
 
@@ -111,8 +121,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             {
                 string proc = "xsltproc";
                 string args = "-o \"" + foFile + "\" \"" + xslFo + "\" \"" + xmlFile + "\"";
-                RunExternalProc(proc, args);
-                if (!File.Exists(foFile))
+                if (RunExternalProc(proc, args) != 0 || !File.Exists(foFile))
                 {
                     NGDesktop.AddErrorMessage(
                         "Melmedex.Prireza.DocGeneratorPluginDotNet.Plugin.GenerateFuncImpl - " +
@@ -131,10 +140,15 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 
                 XmlReader xmlReader = XmlReader.Create(xmlFile, readerSettings);
                 XmlWriter xmlWriter = XmlWriter.Create(foFile, writerSettings);
-                transformObject.Transform(xmlReader, xmlWriter);
-
-                xmlReader.Close();
-                xmlWriter.Close();
+                try
+                {
+                    transformObject.Transform(xmlReader, xmlWriter);
+                }
+                finally
+                {
+                    xmlReader.Close();
+                    xmlWriter.Close();
+                }
             }
 
             string logFile = Path.Combine(Path.GetDirectoryName(foFile), "fop.log");
@@ -166,13 +180,19 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             settings.ValidationType = ValidationType.Schema;
 
             XmlReader schemareader = XmlReader.Create(xmlFile, settings);
-            XmlDocument schemadom = new XmlDocument();
-            schemadom.Load(schemareader);
-            
-            ValidationEventHandler Eventhandler = new ValidationEventHandler(ValidationEventHandler);
+            try
+            {
+                XmlDocument schemadom = new XmlDocument();
+                schemadom.Load(schemareader);
 
-            schemadom.Validate(Eventhandler);
-            schemareader.Close();
+                ValidationEventHandler Eventhandler = new ValidationEventHandler(ValidationEventHandler);
+
+                schemadom.Validate(Eventhandler);
+            }
+            finally
+            {
+                schemareader.Close();
+            }
 
             return true;
         }

@@ -92,6 +92,8 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Impl {
             if (column < group.NumColumns) {
                 if (column >= subrownode.ChildNodes.Count)
                 {
+                    // name the column: the sub-row may hold fewer entries than the columns before it
+                    entryElement.SetAttribute("colname", column.ToString());
                     subrownode.AppendChild(entryElement);
                 }
                 else

@@ -17,7 +17,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Impl
         {
             m_BaseText = new UDDTextImpl(text, OwnerDocument);
             this.AppendChild(m_BaseText);
-            m_ParentNode = ParentNode;
+            m_ParentNode = m_BaseText.ParentNode;
         }
 
         public UDDTextElementImpl(string text, XmlDocument doc) :
@@ -25,7 +25,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Impl
         {
             m_BaseText = new UDDTextImpl(text, OwnerDocument);
             this.AppendChild(m_BaseText);
-            m_ParentNode = ParentNode;
+            m_ParentNode = m_BaseText.ParentNode;
         }
  #region IUDDTextElement Members
 
@@ -52,7 +52,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Impl
             }
             else if (color == "blue")
             {
-                hexColor = "#00FFFF";
+                hexColor = "#0000FF";
             }
             else if (color == "gray" || color == "grey")
             {
@@ -71,12 +71,20 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Impl
                 m_HtmlColor = new UDDPIImpl("dbhtml", hexColor, OwnerDocument);
                 AppendChild(m_HtmlColor);
             }
+            else
+            {
+                m_HtmlColor.Data = hexColor;
+            }
 
             // Add Processing Instructions to Color the background
             if (m_FoColor == null)
             {
                 m_FoColor = new UDDPIImpl("dbfo", hexColor, OwnerDocument);
                 AppendChild(m_FoColor);
+            }
+            else
+            {
+                m_FoColor.Data = hexColor;
             }
         }
 
@@ -149,7 +157,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Impl
 
         public void SetSize(int size) 
         {
-            XmlElement xmlElem = ParentNode as XmlElement;
+            XmlElement xmlElem = this;
             if (xmlElem != null)
             {
                 xmlElem.SetAttribute("wordsize", size.ToString());

@@ -173,6 +173,12 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Impl
 
                 // add the text node to the new element
                 elem.AppendChild(this);
+
+                // the outermost element added around the text holds the ones added later
+                if (m_ParentNode == null)
+                {
+                    m_ParentNode = elem;
+                }
             }
 
         }
