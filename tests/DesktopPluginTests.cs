@@ -182,6 +182,9 @@ namespace Prireza.Tests
             Assert.That(_host.Run("execute " + tool + " SaveAll"), Is.EqualTo("execute: true"));
             Assert.That(_host.Messages, Is.EqualTo(new[] { "[host] VBScript desktop command: SaveAll", "[info] Prireza stand-in host ran SaveAll: True" }));
             Assert.That(_host.Run("execute /no/tool.py x"), Is.EqualTo("execute: false"));
+            string failing = PluginCoreTests.TempFile("failing_tool.py", File.ReadAllText(tool).Replace("return ok", "return False"));
+            _host.Run("load-ext " + failing + " " + Host.DesktopPlugin);
+            Assert.That(_host.Run("execute " + failing + " SaveAll"), Is.EqualTo("execute: false"), "a tool that reports failure");
             Assert.That(_host.Messages, Has.Some.StartsWith("[error] Could not find any plugin registered for \"/no/tool.py\""));
         }
 

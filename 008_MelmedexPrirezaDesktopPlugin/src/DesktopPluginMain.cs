@@ -99,19 +99,22 @@ namespace Melmedex.Prireza.DesktopPlugin
 			/// </summary>
 			public static void ActivateWindow()
 			{
-                // Only the null check happens under the lock. Invoke runs after the lock is
+                // Only reading the form happens under the lock. Invoke runs after the lock is
                 // released and blocks the caller until the console thread's message loop has run
                 // Activate.
                 bool bIronPyLaunched=false;
+                ShellConsoleWindow consoleForm = null;
 
                 lock (_gIrPyLaunchLock)
                 {
-                    bIronPyLaunched = (null != _gIrPyConsoleForm);
+                    // The form is read once, and activated only once its window exists.
+                    consoleForm = _gIrPyConsoleForm;
+                    bIronPyLaunched = (null != consoleForm) && consoleForm.IsHandleCreated;
                 }
                 
                 if (bIronPyLaunched)
                 {
-                    _gIrPyConsoleForm.Invoke(new VoidDelegate(_gIrPyConsoleForm.Activate));
+                    consoleForm.Invoke(new VoidDelegate(consoleForm.Activate));
                 }
 			}
 
@@ -129,6 +132,7 @@ namespace Melmedex.Prireza.DesktopPlugin
                         return;         // which can occur if the engine is fed with input before the main command-window invocation
                 }
 
+                ShellConsoleWindow consoleForm = null;
                 try
 				{
 					// lock-block within try-block required because a finally-exception or guard is required
@@ -137,15 +141,18 @@ namespace Melmedex.Prireza.DesktopPlugin
 											// out any CommandWndThreadHandler.CallService and CommandWndThreadHandler.CommandWndThreadID
 						                    // invocation trying to communicate while we haven't implemented the communication thread
 					{
+					    // A launch that came at the same time may have published its form since the first check.
+					    if (null != _gIrPyConsoleForm)
+					        return;
 					    // The console thread id is recorded under the same lock that publishes the
 					    // form, so code that takes the lock sees both values or neither.
 					    CommandWndThreadHandler.CommandWndThreadID = Thread.CurrentThread.ManagedThreadId;
-						_gIrPyConsoleForm = new ShellConsoleWindow();
+						_gIrPyConsoleForm = consoleForm = new ShellConsoleWindow();
 					}
 
 					// Application.Run pumps this thread's message loop and returns only after the
 					// form closes. The finally block therefore runs once the window is gone.
-					Application.Run(_gIrPyConsoleForm);
+					Application.Run(consoleForm);
 				}
 				catch (Exception exc)
 				{
@@ -153,11 +160,17 @@ namespace Melmedex.Prireza.DesktopPlugin
 				}
 				finally
 				{
-					// Clears the form and the thread id whether the loop ended normally or threw.
-					// After this, IsRunning reports false and a later launch can start a new
-					// window.
-					_gIrPyConsoleForm = null;
-					CommandWndThreadHandler.CommandWndThreadID = -1;
+					// Clears the form and the thread id, under the lock and only while they are still this
+					// launch's, whether the loop ended normally or threw. After this, IsRunning reports
+					// false and a later launch can start a new window.
+					lock (_gIrPyLaunchLock)
+					{
+						if (_gIrPyConsoleForm == consoleForm)
+						{
+							_gIrPyConsoleForm = null;
+							CommandWndThreadHandler.CommandWndThreadID = -1;
+						}
+					}
 				}
 			}
 

@@ -73,15 +73,16 @@ namespace Melmedex.Prireza.DesktopPlugin
 			if (_bIsConnectedToDesktop)
 			{
 				_bIsConnectedToDesktop = false;
-				m_desktopIDispatch.Dispose();
-				m_productIDispatch.Dispose();
+				// A wrapper is missing when fetching it failed during attach; the scope is released all the same.
+				if (m_desktopIDispatch != null)
+					m_desktopIDispatch.Dispose();
+				if (m_productIDispatch != null)
+					m_productIDispatch.Dispose();
 				m_productIDispatch = null;
 				m_desktopIDispatch = null;
-				object tmp;
-				// The id to release is read from the _scopeID global, which is removed only after
-				// the release.
-				this.GetGlobal("_scopeID", out tmp);
-				Melmedex.Prireza.CoreCOMScripting.Util.COMUtil.PInvokeProxyAPI.ReleaseCOMObjectScope((int)tmp);
+				// The id to release is the one attach created, whatever a script has since put in the
+				// _scopeID global, which is removed after the release.
+				Melmedex.Prireza.CoreCOMScripting.Util.COMUtil.PInvokeProxyAPI.ReleaseCOMObjectScope(mCOMScopeID);
 				this.UndefineGlobal("oDesktop");
 				this.UndefineGlobal("oPrirezaApplication");
 				this.UndefineGlobal("_scopeID");

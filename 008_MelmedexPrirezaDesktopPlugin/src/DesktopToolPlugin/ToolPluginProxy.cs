@@ -34,17 +34,16 @@ namespace Melmedex.Prireza.DesktopPlugin.DesktopToolPlugin
         }
 
         /// <summary>
-        /// Host-facing callback: any exception, whether from the plugin lookup or from Execute
-        /// itself, is caught, reported with the path and argument, and turned into false.
+        /// Host-facing callback: returns what Execute returns. Any exception, whether from the plugin
+        /// lookup or from Execute itself, is caught, reported with the path and argument, and turned
+        /// into false.
         /// </summary>
         private static bool ExecuteFuncImpl(string extensionPath, string arg)
         {
             try
             {
                 IToolPlugin toolPlugin = PluginExtensionRegistrar.Instance.GetPluginExtensionThrow<IToolPlugin>(extensionPath);
-                toolPlugin.Execute(arg);
-
-                return true;
+                return toolPlugin.Execute(arg);
             }
             catch (System.Exception e)
             {

@@ -59,6 +59,9 @@ namespace Melmedex.Prireza.DesktopPlugin.Shell.Gui
                     if(_readBytesOffset >= _readBytes.Length) {
                         _readBytes = null;
                     }
+                } else if(_readBytesOffset >= _readBytes.Length) {
+                    // an empty line: the next read asks for a new one
+                    _readBytes = null;
                 }
                 return bytesRead;
             }
