@@ -208,7 +208,7 @@ namespace Prireza.Tests
             Assert.That(variations.Count, Is.EqualTo(2));
             Assert.That(variations[0]["b"], Is.EqualTo("x"));
             Assert.That(UDDXmlUtil.StringStringDictionaryToCBlockString(new Dictionary<string, string> { { "len", "2mm" } }).Replace("\r", ""),
-                Is.EqualTo("$begin 'block'\nStringMap('len'='2mm')\n$end 'block'\n"));
+                Is.EqualTo("$begin 'block'\n\tStringMap('len'='2mm')\n$end 'block'\n"));
         }
     }
 }

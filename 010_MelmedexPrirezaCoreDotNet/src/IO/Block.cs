@@ -218,9 +218,10 @@ namespace Melmedex.Prireza.CoreDotNet.IO
                 int i = 0;
                 foreach (KeyValuePair<string,string> kvp in _dict)
                 {
-                    kvps[i++]= string.Format("'{0}'='{1}'", kvp.Key, kvp.Value);
+                    // keys and values are quoted as other strings are
+                    kvps[i++]= string.Format("'{0}'='{1}'", kvp.Key.Replace('\\', '/').Replace("'", "\\'"), kvp.Value.Replace('\\', '/').Replace("'", "\\'"));
                 }
-                builder.Append(_dictName).Append("(").Append(string.Join(",", kvps)).AppendLine(")");
+                builder.Append(prefix).Append(_dictName).Append("(").Append(string.Join(",", kvps)).AppendLine(")");
                 return;
             }
             if (_blockList != null)
