@@ -101,6 +101,8 @@ namespace Prireza.Tests
                 "NGDesktop.AddInfoMessage('%s %g %s %g %g' % (ok, value, unit, NGCoreApi.ToSI(unit, value), NGCoreApi.FromSI('GHz', 2.5e9)))\n");
             Assert.That(_host.Run("run-script " + script + " " + Scheduler + " 2.5mm"), Is.EqualTo("run-script: true"));
             Assert.That(_host.Messages, Is.EqualTo(new[] { "[info] True 2.5 mm 0.0025 2.5" }));
+            Assert.That(_host.Run("run-script " + script + " \"\" 2.5mm"), Is.EqualTo("run-script: true"), "no plug-in assembly");
+            Assert.That(_host.Messages, Has.Count.EqualTo(2));
         }
 
         [Test]

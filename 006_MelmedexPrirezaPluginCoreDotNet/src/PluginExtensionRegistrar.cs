@@ -24,6 +24,13 @@ namespace Melmedex.Prireza.PluginCoreDotNet
             lock (gLock)
             {
                 string fullPath = Path.GetFullPath(fPath);
+                // drop the entries that the path's old extension and the extension's old path had
+                IPluginExtension oldExtension;
+                string oldPath;
+                if (_pathPluginMap.TryGetValue(fullPath, out oldExtension))
+                    _pluginPathMap.Remove(oldExtension);
+                if (_pluginPathMap.TryGetValue(extension, out oldPath))
+                    _pathPluginMap.Remove(oldPath);
                 _pathPluginMap[fullPath] = extension;
                 _pluginPathMap[extension] = fullPath;
             }

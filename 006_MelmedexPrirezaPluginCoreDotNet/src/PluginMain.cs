@@ -173,6 +173,7 @@ namespace Melmedex.Prireza.PluginCoreDotNet
           if (_gCreatedAppDomainMap.TryGetValue(appDomainID, out targetDomain))
           {
             AppDomain.Unload(targetDomain);
+            _gCreatedAppDomainMap.Remove(appDomainID);
             return true;
           }
 
@@ -324,7 +325,7 @@ namespace Melmedex.Prireza.PluginCoreDotNet
 
       try
       {
-        IPermanentScriptingEngineContext permanentContext = plugin.GetPermanentScriptEngineContext();
+        IPermanentScriptingEngineContext permanentContext = plugin != null ? plugin.GetPermanentScriptEngineContext() : null;
         if (permanentContext == null)
         {
           throw new Exception("IPlugin.GetPermanentScriptingContext returned null in RunScriptTextImpl!!");
@@ -427,7 +428,10 @@ namespace Melmedex.Prireza.PluginCoreDotNet
       ScriptContextFunc f = delegate(IPlugin plugin, IScriptingEngine engine)
                                 {
             
-                                  proxy.CustomizeEngineForExtensionScriptExecution(engine, scriptPath);
+                                  if (proxy != null)
+                                  {
+                                    proxy.CustomizeEngineForExtensionScriptExecution(engine, scriptPath);
+                                  }
                                   engine.ExecuteFile(scriptPath);
 
                         if (postRunDelegate != null)
@@ -551,7 +555,7 @@ namespace Melmedex.Prireza.PluginCoreDotNet
           {
             throw new Exception("Error setting up proxy bridge");
           }
-          plugin = _gPluginMap[pluginAssembly];
+          _gPluginMap.TryGetValue(pluginAssembly, out plugin); // none for an assembly without a plug-in class
         }
         catch (Exception x)
         {

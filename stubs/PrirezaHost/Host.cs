@@ -161,7 +161,7 @@ namespace PrirezaHost
         /// <summary>A plug-in assembly: a path, or a file name in the exe directory.</summary>
         protected static string PluginPath(string path)
         {
-            return File.Exists(path) ? Path.GetFullPath(path) : Path.Combine(ExeDir, path);
+            return path.Length == 0 ? path : File.Exists(path) ? Path.GetFullPath(path) : Path.Combine(ExeDir, path);
         }
 
         protected static string Arg(string[] args, int i, string fallback = null)

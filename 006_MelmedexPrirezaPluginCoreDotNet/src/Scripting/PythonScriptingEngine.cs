@@ -51,7 +51,7 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting {
                 SetStandardOutput(Console.OpenStandardOutput());
             }
             catch (Exception e) {
-                Console.Error.WriteLine(FormatException(e));
+                Console.Error.WriteLine(_pythonContext != null ? FormatException(e) : e.ToString());
                 throw;
             }
         }

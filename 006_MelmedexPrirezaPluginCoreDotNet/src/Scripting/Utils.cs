@@ -91,27 +91,27 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting
             {
                 //Add the IronPython/Lib folder to path.                
                 AddToIronPythonPath(pyEngine, Path.Combine(FindIronPythonDirectory(), IrPyLibDirName));
-
-                // add any user-specified paths
-                String userLibs = System.Environment.GetEnvironmentVariable("IRONPYTHONPATH");
-                if (userLibs != null)
-                {
-                    foreach (String lib in userLibs.Split(';'))
-                    {
-                        AddPathIfValid(pyEngine, lib);
-                    }
-                }
-
-                // Add other std. roots to path
-                AddPathIfValid(pyEngine, NGDesktop.GetSysLibraryDir());
-                AddPathIfValid(pyEngine, NGDesktop.GetUserLibraryDir());
-                AddPathIfValid(pyEngine, NGDesktop.GetPersonalLibraryDir());
             }
             catch (DirectoryNotFoundException notFoundExcep)
             {
                 NGDesktop.AddErrorMessage(notFoundExcep,
                     "While detecting IronPython directory");
             }
+
+            // add any user-specified paths, whether or not the IronPython folder was found
+            String userLibs = System.Environment.GetEnvironmentVariable("IRONPYTHONPATH");
+            if (userLibs != null)
+            {
+                foreach (String lib in userLibs.Split(';'))
+                {
+                    AddPathIfValid(pyEngine, lib);
+                }
+            }
+
+            // Add other std. roots to path
+            AddPathIfValid(pyEngine, NGDesktop.GetSysLibraryDir());
+            AddPathIfValid(pyEngine, NGDesktop.GetUserLibraryDir());
+            AddPathIfValid(pyEngine, NGDesktop.GetPersonalLibraryDir());
         }
 
 
@@ -156,10 +156,10 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting
             if (ex is System.Reflection.TargetInvocationException &&
                 ex.InnerException != null)
             {
-                stackTrace = ex.StackTrace;
                 // Need to discard TargetInvocationException, which wraps the
                 // Python exception
                 ex = ex.InnerException;
+                stackTrace = ex.StackTrace;
             }
 
             // Compose a message that has some extra Python information.
