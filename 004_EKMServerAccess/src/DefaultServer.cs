@@ -27,6 +27,7 @@ namespace EKMServerAccess
             String stopCmd = "Stop Engine";
             _stream.WriteString(stopCmd);
             _ekmserver.Disconnect();
+            _ekmserver.Dispose();
         }
 
         public static string ReadString()

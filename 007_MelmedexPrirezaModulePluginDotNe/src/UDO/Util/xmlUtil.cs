@@ -202,6 +202,7 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO.Util
       }
       catch (System.Exception ex)
       {
+        outList = null; // no partly read list
         Q3D.AddErrorMessage(ex, "While reading XML for ProbeCollection");
       }
     }
