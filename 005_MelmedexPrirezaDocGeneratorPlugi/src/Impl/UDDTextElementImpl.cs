@@ -157,11 +157,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator.Impl
 
         public void SetSize(int size) 
         {
-            XmlElement xmlElem = this;
-            if (xmlElem != null)
-            {
-                xmlElem.SetAttribute("wordsize", size.ToString());
-            }
+            SetAttribute("wordsize", size.ToString());
         }
 
         public void SetLink(string linkname)

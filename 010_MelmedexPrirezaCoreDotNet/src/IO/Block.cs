@@ -219,7 +219,7 @@ namespace Melmedex.Prireza.CoreDotNet.IO
                 foreach (KeyValuePair<string,string> kvp in _dict)
                 {
                     // keys and values are quoted as other strings are
-                    kvps[i++]= string.Format("'{0}'='{1}'", kvp.Key.Replace('\\', '/').Replace("'", "\\'"), kvp.Value.Replace('\\', '/').Replace("'", "\\'"));
+                    kvps[i++]= GetPrimitiveString(kvp.Key) + "=" + GetPrimitiveString(kvp.Value);
                 }
                 builder.Append(prefix).Append(_dictName).Append("(").Append(string.Join(",", kvps)).AppendLine(")");
                 return;
