@@ -121,17 +121,17 @@ namespace Melmedex.Math
 
             float d2 = d * 2.0f;
 
-            float xx = -x * y * 2.0f;
-            float xy = -x * z * 2.0f;
+            float xy = -x * y * 2.0f;
+            float xz = -x * z * 2.0f;
             float yz = -y * z * 2.0f;
 
             newMat._entries[0] = 1.0f - 2.0f * x * x;
-            newMat._entries[1] = xx;
-            newMat._entries[2] = xy;
-            newMat._entries[4] = xx;
+            newMat._entries[1] = xy;
+            newMat._entries[2] = xz;
+            newMat._entries[4] = xy;
             newMat._entries[5] = 1.0f - 2.0f * y * y;
             newMat._entries[6] = yz;
-            newMat._entries[8] = xy;
+            newMat._entries[8] = xz;
             newMat._entries[9] = yz;
             newMat._entries[10] = 1.0f - 2.0f * z * z;
 
@@ -386,7 +386,7 @@ namespace Melmedex.Math
             rst[13] = x[13];
             rst[14] = x[14];
 
-            int k; // column octave base
+            int k; // column base
             int i, j;
             for (k = 0; k < 4; ++k)
             {

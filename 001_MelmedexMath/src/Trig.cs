@@ -4,7 +4,7 @@ namespace Melmedex.Math
 {
     public static class Trig
     {
-        public const double PI = 3.141592653589793;
+        public const double PI = System.Math.PI;
         public const double TwoPI = PI * 2.0;
         private const double degreeToRadian = 0.017453292519943295;
         private const double radianToDegree = 57.29577951308232;
