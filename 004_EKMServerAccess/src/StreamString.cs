@@ -24,11 +24,10 @@ namespace EKMServerAccess
             try
             {
                 Decoder decoder = Encoding.UTF8.GetDecoder();
-                StringBuilder inBuffer = new StringBuilder();
                 Char[] charBuffer = new Char[4096];
                 Byte[] readBuffer = new Byte[4096];
                 int bytesRead = 0;
-                bytesRead = _ioStream.Read(readBuffer, 0, 4096);
+                bytesRead = _ioStream.Read(readBuffer, 0, readBuffer.Length);
                 if (bytesRead > 0)
                 {
                   int nCount = decoder.GetCharCount(readBuffer, 0, bytesRead);
