@@ -109,7 +109,7 @@ namespace Melmedex.Prireza.SchedulerPluginDotNet
             delegate bool GetMessageStringForSigTermFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 destToken);
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAsAttribute(UnmanagedType.U1)]
-            delegate bool GetUseRSMForEngineLaunchFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, ref int retVa);
+            delegate bool GetUseRSMForEngineLaunchFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, ref int retVal);
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAsAttribute(UnmanagedType.U1)]
             delegate bool GetMachineListForDistributionFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 destToken);
@@ -185,7 +185,7 @@ namespace Melmedex.Prireza.SchedulerPluginDotNet
             delegate bool GetMessageStringForSigTermFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 destToken);
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAsAttribute(UnmanagedType.U1)]
-            delegate bool GetUseRSMForEngineLaunchFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, ref int retVa);
+            delegate bool GetUseRSMForEngineLaunchFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, ref int retVal);
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAsAttribute(UnmanagedType.U1)]
             delegate bool GetMachineListForDistributionFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 destToken);
