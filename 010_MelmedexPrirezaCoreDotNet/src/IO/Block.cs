@@ -130,7 +130,7 @@ namespace Melmedex.Prireza.CoreDotNet.IO
         /////
         /// <summary>
         /// A string version of the block to support embedding submissions within another
-        /// block, which is needed for immitating the behavior of nested elements in properties scripts.
+        /// block, which is needed for imitating the behavior of nested elements in properties scripts.
         /// </summary>
         public override string ToString()
         {
@@ -246,14 +246,12 @@ namespace Melmedex.Prireza.CoreDotNet.IO
                         first = false;
                     else
                         builder.Append(",");
-                    string itemAsString = GetPrimitiveString(o);
-                    builder.Append(itemAsString);
+                    builder.Append(GetPrimitiveString(o));
                 }
                 builder.AppendLine(")");
                 return;
             }
             //else normal property with name and value
-            String name = _name;
             string indentString = Block.GetIndentString(indentLevel);
 
             if (_val==null)
@@ -262,7 +260,7 @@ namespace Melmedex.Prireza.CoreDotNet.IO
             }
 
             object value = (_val == null ? "" : _val);
-            DoAppendPrimitiveValue(builder, indentString, name, value);
+            DoAppendPrimitiveValue(builder, indentString, _name, value);
         }
 
         private static void DoAppendPrimitiveValue(StringBuilder builder, string indentString, string name, object value)
@@ -274,8 +272,8 @@ namespace Melmedex.Prireza.CoreDotNet.IO
                 builder.AppendLine(indentString + name + "=" + boolString);
                 return;
             }
-            if (type == typeof(int) || type == typeof(Int32) || type == typeof(Int64) || type == typeof(Int16) ||
-                type == typeof(double) || type == typeof(Single) || type == typeof(Single))
+            if (type == typeof(int) || type == typeof(Int64) || type == typeof(Int16) ||
+                type == typeof(double) || type == typeof(Single))
             {
                 builder.AppendLine(indentString + name + "=" + Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
                 return;
@@ -293,11 +291,10 @@ namespace Melmedex.Prireza.CoreDotNet.IO
             Type type = primitive.GetType();
             if (type == typeof(bool))
             {
-                string boolString = ((bool)primitive) ? "true" : "false";
-                return boolString;
+                return ((bool)primitive) ? "true" : "false";
             }
-            if (type == typeof(int) || type == typeof(Int32) || type == typeof(Int64) || type == typeof(Int16) ||
-                type == typeof(double) || type == typeof(Single) || type == typeof(Single))
+            if (type == typeof(int) || type == typeof(Int64) || type == typeof(Int16) ||
+                type == typeof(double) || type == typeof(Single))
             {
                 return Convert.ToString(primitive, System.Globalization.CultureInfo.InvariantCulture);
             }
@@ -306,8 +303,7 @@ namespace Melmedex.Prireza.CoreDotNet.IO
             string valueString = primitive.ToString();
             valueString = valueString.Replace('\\', '/');
             valueString = valueString.Replace("'", "\\'");
-            string quotedString = "'" + valueString + "'";
-            return quotedString;
+            return "'" + valueString + "'";
         }
     }
 }
