@@ -56,7 +56,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Communication
             blk.Add(kDispatchIDKey, dispatchID);
         }
 
-        private Dictionary<string, object> _parseReponse(XmlNode response)
+        private Dictionary<string, object> _parseResponse(XmlNode response)
         {
             Dictionary<string, object> rsp = new Dictionary<string, object>();
             XmlNode scopeID = response.SelectSingleNode(kScopeIDKey);
@@ -77,7 +77,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Communication
             DirectBuildBlock call_info = _namedFunc("CreateNewCOMObjectScope");
             XmlNode response;
             _helper.Execute(call_info.ToString(), out response);
-            Dictionary<string, object> rspVals = _parseReponse(response);
+            Dictionary<string, object> rspVals = _parseResponse(response);
             return (int)rspVals[kScopeIDKey];
         }
 
@@ -98,7 +98,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Communication
 
             XmlNode response;
             _helper.Execute(call_info.ToString(), out response);
-            Dictionary<string, object> rspVals = _parseReponse(response);
+            Dictionary<string, object> rspVals = _parseResponse(response);
             return (int)rspVals[kDispatchIDKey];
         }
         public int GetIDispatchForProgID(int scopeID, string progID)
@@ -108,7 +108,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Communication
             _addProgID(call_info, progID);
             XmlNode response;
             _helper.Execute(call_info.ToString(), out response);
-            Dictionary<string, object> rspVals = _parseReponse(response);
+            Dictionary<string, object> rspVals = _parseResponse(response);
             return (int)rspVals[kDispatchIDKey];
         }
 
@@ -137,7 +137,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Communication
             _addDispatchID(call_info, iDispatchID);
             XmlNode response;
             _helper.Execute(call_info.ToString(), out response);
-            Dictionary<string, object> rspVals = _parseReponse(response);
+            Dictionary<string, object> rspVals = _parseResponse(response);
             bool bCallStatus = (bool)rspVals[kCallStatusKey];
             if (bCallStatus)
             {
@@ -158,7 +158,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Communication
             call_info.Add(callBlock);
             XmlNode response;
             _helper.Execute(call_info.ToString(), out response);
-            Dictionary<string, object> rspVals = _parseReponse(response);
+            Dictionary<string, object> rspVals = _parseResponse(response);
             bool bCallStatus = (bool)rspVals[kCallStatusKey];
             if (bCallStatus)
             {

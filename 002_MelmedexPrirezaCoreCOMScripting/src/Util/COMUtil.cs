@@ -27,24 +27,24 @@ namespace Melmedex.Prireza.CoreCOMScripting.Util
         /// </summary>
         public static ADispatchWrapper CreateObject(ICOMProxyAPI proxyAPI, int scopeID, string progID)
         {
-            int servPtr = -1;
+            int dispatchID = -1;
             
             try
             {
-                servPtr = proxyAPI.GetIDispatchForProgID(scopeID, progID);
+                dispatchID = proxyAPI.GetIDispatchForProgID(scopeID, progID);
             }
             catch (Exception e)
             {
                 throw new Exception("Error executing CreateObject(" + progID + "):" + e.Message);
             }
 
-            if (servPtr == -1)
+            if (dispatchID == -1)
             {
                 throw new Exception("Could not create IDispatch for progID=" + progID +
                     ". Not registered?");
             }
 
-            return new ADispatchWrapper(scopeID, servPtr, proxyAPI);
+            return new ADispatchWrapper(scopeID, dispatchID, proxyAPI);
         }
 
         /// <summary>

@@ -588,7 +588,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Util
 					bHasNAME = true;
 					continue;
 				}
-				List<VariantBlock> curr_out_params = outParams;
+				List<VariantBlock> currentOutParams = outParams;
 				Match m = Regex.Match(key, @"^([a-zA-Z].*?)#(\d+)$");
 				if (m.Success)
 				{
@@ -604,7 +604,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Util
 					{
 						sortedParams[key].Add(subkeyIndex, new List<VariantBlock>());
 					}
-					curr_out_params = sortedParams[key][subkeyIndex];
+					currentOutParams = sortedParams[key][subkeyIndex];
 				}
 				if (!key.EndsWith(":="))
 				{
@@ -615,24 +615,24 @@ namespace Melmedex.Prireza.CoreCOMScripting.Util
 					string name = null;
 					if (!key.StartsWith("NAME:"))
 					{
-						curr_out_params.Add(VariantBlock.Simple(EVartype.VT_BSTR, key.ToString()));
+						currentOutParams.Add(VariantBlock.Simple(EVartype.VT_BSTR, key));
 					}
 					else
 					{
 						name = cleanName(key);
 					}
-					curr_out_params.Add(_packDictAsVariantArray(name, _asPyDict(item.Value)));
+					currentOutParams.Add(_packDictAsVariantArray(name, _asPyDict(item.Value)));
 					continue;
 				}
-				curr_out_params.Add(VariantBlock.Simple(EVartype.VT_BSTR, key.ToString()));
+				currentOutParams.Add(VariantBlock.Simple(EVartype.VT_BSTR, key));
 				if (IsPyList(item.Value))
 				{
 					_validateListAsFunction(_asPyList(item.Value));
-					curr_out_params.Add(_packListAsVariantArray(_asPyList(item.Value)));
+					currentOutParams.Add(_packListAsVariantArray(_asPyList(item.Value)));
 				}
 				else
 				{
-					curr_out_params.Add(VariantUtil.FromPythonCommandArgumentAndType(item.Value));
+					currentOutParams.Add(VariantUtil.FromPythonCommandArgumentAndType(item.Value));
 				}
 			}
 			if ((!bHasNAME) && (blockName != null))

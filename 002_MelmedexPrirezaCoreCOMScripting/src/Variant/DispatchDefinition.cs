@@ -117,7 +117,7 @@ namespace Melmedex.Prireza.CoreCOMScripting.Variant
             List<DispatchFunctionDefinition> result = null;
             if (_funcMap.TryGetValue(functionName, out result))
             {
-                List<DispatchFunctionDefinition> sortedByArgmentDefs = new List<DispatchFunctionDefinition>();
+                List<DispatchFunctionDefinition> sortedByArgumentDefs = new List<DispatchFunctionDefinition>();
                 int totalArgs = 0;
                 foreach (DispatchFunctionDefinition fnDef in result)
                 {
@@ -125,10 +125,10 @@ namespace Melmedex.Prireza.CoreCOMScripting.Variant
                       (fnDef.Parameters == null)
                           ? 0 : fnDef.Parameters.Count;
                     if (totalArgs == numArgs)
-                        sortedByArgmentDefs.Add(fnDef);
+                        sortedByArgumentDefs.Add(fnDef);
                 }
 
-                return sortedByArgmentDefs;
+                return sortedByArgumentDefs;
             }
 
             return null;

@@ -44,16 +44,16 @@ namespace Melmedex.Prireza.CoreCOMScripting.Variant
             XmlDocument response = new XmlDocument();
             response.XmlResolver = null;
             response.LoadXml(xmlResponse);
-            XmlNode variatNode = response.SelectSingleNode("Variant");
-            _response = BuildFromVariantNode(variatNode);
+            XmlNode variantNode = response.SelectSingleNode("Variant");
+            _response = BuildFromVariantNode(variantNode);
         }
         #endregion
 
         #region Utilities used in Initialize
         private static EVartype _getVarType(XmlNode node)
         {
-            XmlNode vARTYPE = node.SelectSingleNode("VARTYPE");
-            return (vARTYPE != null) ? (EVartype)int.Parse(vARTYPE.InnerText) : (EVartype)int.Parse(node.Attributes["VARTYPE"].Value);
+            XmlNode varTypeNode = node.SelectSingleNode("VARTYPE");
+            return (varTypeNode != null) ? (EVartype)int.Parse(varTypeNode.InnerText) : (EVartype)int.Parse(node.Attributes["VARTYPE"].Value);
         }
 
         private static string _getStringValue(XmlNode node)
