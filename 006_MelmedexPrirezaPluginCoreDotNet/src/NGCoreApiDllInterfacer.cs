@@ -93,9 +93,9 @@ namespace Melmedex.Prireza.PluginCoreDotNet
 		public static bool GetExeDir(ReturnValueCapturer.SetStringReturnValue returnValueSetter)
 		{
 			if (MarshalUtil.SupportUnicode) {
-				MarshalUtil.SetUnicodeStringReturnValue dllSetterSetter =
+				MarshalUtil.SetUnicodeStringReturnValue unicodeSetter =
 					new MarshalUtil.SetUnicodeStringReturnValue(returnValueSetter.Invoke);
-				return DllInterfacerUnicode.GetExeDir(dllSetterSetter);
+				return DllInterfacerUnicode.GetExeDir(unicodeSetter);
 			} 
 
 			MarshalUtil.SetAsciiStringReturnValue dllSetter =

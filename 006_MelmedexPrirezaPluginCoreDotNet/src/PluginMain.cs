@@ -389,16 +389,16 @@ namespace Melmedex.Prireza.PluginCoreDotNet
 
       try
       {
-        PluginExtensionInstantiator pei = new PluginExtensionInstantiator(proxy.GetExtensionScriptClassName());
+        PluginExtensionInstantiator instantiator = new PluginExtensionInstantiator(proxy.GetExtensionScriptClassName());
 
-        _doRunIrPyScriptFile(scriptPath, null, proxyAssembly, proxy, pei.InitPluginInstance);
+        _doRunIrPyScriptFile(scriptPath, null, proxyAssembly, proxy, instantiator.InitPluginInstance);
 
-        if (pei.Extension == null && pei.InitException != null)
+        if (instantiator.Extension == null && instantiator.InitException != null)
         {
-          throw pei.InitException;
+          throw instantiator.InitException;
         }
 
-        return pei.Extension;
+        return instantiator.Extension;
       }
       catch (Exception e)
       {
@@ -591,11 +591,11 @@ namespace Melmedex.Prireza.PluginCoreDotNet
       string dllName = (pos == -1) ? args.Name + ".dll" : args.Name.Substring(0, pos) + ".dll";
 
 
-      string lExecutingDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-      string lTargetPath = Path.Combine(lExecutingDir, dllName);
+      string executingDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+      string targetPath = Path.Combine(executingDir, dllName);
 
-      if (File.Exists(lTargetPath))
-        return Assembly.LoadFile(lTargetPath);
+      if (File.Exists(targetPath))
+        return Assembly.LoadFile(targetPath);
 
       return null;
     }

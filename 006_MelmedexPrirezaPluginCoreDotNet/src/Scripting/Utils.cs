@@ -23,32 +23,32 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting
         // Find the path to the IronPython files.
         private static String FindIronPythonDirectory()
         {
-            String rslt = "";
+            String result = "";
             String exeDir = NGDesktop.GetExeDirectory();
 
             // Base path on executable directory first.
             if (exeDir.Length != 0) //If the exedir is not empty
             {
-                rslt = Path.Combine(Path.Combine(exeDir, CommonDir), IrPyLeafDir); //e.g. <ExeDir>/common/IronPython
-                if (Directory.Exists(rslt))
+                result = Path.Combine(Path.Combine(exeDir, CommonDir), IrPyLeafDir); //e.g. <ExeDir>/common/IronPython
+                if (Directory.Exists(result))
                 {
                     // Found the IronPython folder based on user-specified ExeDir
-                    return rslt;
+                    return result;
                 }
             }
 
             // Failed looking at the exe directory. Try look relative to
             // the executing assembly next
-            String asseblDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            rslt = Path.Combine(Path.Combine(asseblDir, CommonDir), IrPyLeafDir);
-            if (Directory.Exists(rslt))
+            String assemblyDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            result = Path.Combine(Path.Combine(assemblyDir, CommonDir), IrPyLeafDir);
+            if (Directory.Exists(result))
             {
                 // Found the IronPython folder based on the assembly directory
-                return rslt;
+                return result;
             }
             
             // neither assembly or exedir directory has the IronPython files in the common folder
-            if (GetCanonicalDir(asseblDir).ToLower() == GetCanonicalDir(exeDir).ToLower())
+            if (GetCanonicalDir(assemblyDir).ToLower() == GetCanonicalDir(exeDir).ToLower())
             {
                 throw new DirectoryNotFoundException(
                     "Unable to find IronPython directory under ExeDir:\"" +
@@ -60,7 +60,7 @@ namespace Melmedex.Prireza.PluginCoreDotNet.Scripting
                 "Unable to find IronPython directory under ExeDir:\"" +
                     Path.Combine(exeDir, CommonDir) +
                     "\" or assembly dir \"" +
-                    Path.Combine(asseblDir, CommonDir) + "\"");
+                    Path.Combine(assemblyDir, CommonDir) + "\"");
             }
         }
 
