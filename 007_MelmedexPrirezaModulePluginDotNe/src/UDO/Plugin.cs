@@ -38,7 +38,7 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAs(UnmanagedType.U1)]
-            private delegate bool ComputeFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 cmdCtxtDspatchPtr,
+            private delegate bool ComputeFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 cmdCtxtDispatchPtr,
                 UInt64 inDataPtr, UInt64 outDataPtr, [MarshalAs(UnmanagedType.LPWStr)] string propListXML, UInt64 progressMonitor);
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -52,11 +52,11 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAs(UnmanagedType.U1)]
-            private delegate bool GetDynamicProbesFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 cmdCtxtDspatchPtr, UInt64 blockStringPointer);
+            private delegate bool GetDynamicProbesFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 cmdCtxtDispatchPtr, UInt64 blockStringPointer);
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAs(UnmanagedType.U1)]
-            private delegate bool GetInputUDSParamsFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 cmdCtxtDspatchPtr,
+            private delegate bool GetInputUDSParamsFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 cmdCtxtDispatchPtr,
                 UInt64 blockStringPointer1, UInt64 blockStringPointer2);
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -76,7 +76,7 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAs(UnmanagedType.U1)]
-            private delegate bool ValidateFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 cmdCtxtDspatchPtr,
+            private delegate bool ValidateFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 cmdCtxtDispatchPtr,
                 [MarshalAs(UnmanagedType.U1)] ref bool isValid, UInt64 errorMessagesIfNotValidString,
                 [MarshalAs(UnmanagedType.LPWStr)] string udsParamXML, [MarshalAs(UnmanagedType.LPWStr)] string userSelectionForDynamicProbesXML);
 
@@ -84,7 +84,7 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
 
             private static GetUDSNameFunc g_getUDSNameDelegate = new GetUDSNameFunc(Plugin.GetUDSNameFuncImpl);
             private static GetUDSDescriptionFunc g_getUDSDescriptionDelegate = new GetUDSDescriptionFunc(Plugin.GetUDSDescriptionFuncImpl);
-            private static GetContextNamesFunc g_GetContextNamesDelegate = new GetContextNamesFunc(Plugin.GetContextNamesFuncImpl);
+            private static GetContextNamesFunc g_getContextNamesDelegate = new GetContextNamesFunc(Plugin.GetContextNamesFuncImpl);
             private static GetUDSSweepNamesFunc g_getUDSSweepNamesDelegate = new GetUDSSweepNamesFunc(Plugin.GetUDSSweepNamesFuncImpl);
             private static GetCategoryNamesFunc g_getCategoryNamesDelegate = new GetCategoryNamesFunc(Plugin.GetCategoryNamesFuncImpl);
             private static ComputeFunc g_computeDelegate = new ComputeFunc(Plugin.ComputeFuncImpl);
@@ -135,7 +135,7 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
 
                     RegisterGetUDSNameFunction(appDomainID, g_getUDSNameDelegate);
                     RegisterGetUDSDescriptionFunction(appDomainID, g_getUDSDescriptionDelegate);
-                    RegisterGetContextNamesFunction(appDomainID, g_GetContextNamesDelegate);
+                    RegisterGetContextNamesFunction(appDomainID, g_getContextNamesDelegate);
                     RegisterGetUDSSweepNamesFunction(appDomainID, g_getUDSSweepNamesDelegate);
                     RegisterGetCategoryNamesFunction(appDomainID, g_getCategoryNamesDelegate);
                     RegisterComputeFunction(appDomainID, g_computeDelegate);
@@ -169,7 +169,7 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAs(UnmanagedType.U1)]
-            private delegate bool ComputeFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 cmdCtxtDspatchPtr,
+            private delegate bool ComputeFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 cmdCtxtDispatchPtr,
                 UInt64 inDataPtr, UInt64 outDataPtr, [MarshalAs(UnmanagedType.LPStr)] string propListXML, UInt64 progressMonitor);
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -183,11 +183,11 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAs(UnmanagedType.U1)]
-            private delegate bool GetDynamicProbesFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 cmdCtxtDspatchPtr, UInt64 blockStringPointer);
+            private delegate bool GetDynamicProbesFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 cmdCtxtDispatchPtr, UInt64 blockStringPointer);
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAs(UnmanagedType.U1)]
-            private delegate bool GetInputUDSParamsFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 cmdCtxtDspatchPtr,
+            private delegate bool GetInputUDSParamsFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 cmdCtxtDispatchPtr,
                 UInt64 blockStringPointer1, UInt64 blockStringPointer2);
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -207,7 +207,7 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
 
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             [return: MarshalAs(UnmanagedType.U1)]
-            private delegate bool ValidateFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 cmdCtxtDspatchPtr,
+            private delegate bool ValidateFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 cmdCtxtDispatchPtr,
                 [MarshalAs(UnmanagedType.U1)] ref bool isValid, UInt64 errorMessagesIfNotValidString,
                 [MarshalAs(UnmanagedType.LPStr)] string udsParamXML, [MarshalAs(UnmanagedType.LPStr)] string userSelectionForDynamicProbesXML);
 
@@ -215,7 +215,7 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
 
             private static GetUDSNameFunc g_getUDSNameDelegate = new GetUDSNameFunc(Plugin.GetUDSNameFuncImpl);
             private static GetUDSDescriptionFunc g_getUDSDescriptionDelegate = new GetUDSDescriptionFunc(Plugin.GetUDSDescriptionFuncImpl);
-            private static GetContextNamesFunc g_GetContextNamesDelegate = new GetContextNamesFunc(Plugin.GetContextNamesFuncImpl);
+            private static GetContextNamesFunc g_getContextNamesDelegate = new GetContextNamesFunc(Plugin.GetContextNamesFuncImpl);
             private static GetUDSSweepNamesFunc g_getUDSSweepNamesDelegate = new GetUDSSweepNamesFunc(Plugin.GetUDSSweepNamesFuncImpl);
             private static GetCategoryNamesFunc g_getCategoryNamesDelegate = new GetCategoryNamesFunc(Plugin.GetCategoryNamesFuncImpl);
             private static ComputeFunc g_computeDelegate = new ComputeFunc(Plugin.ComputeFuncImpl);
@@ -266,7 +266,7 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
 
                     RegisterGetUDSNameFunction(appDomainID, g_getUDSNameDelegate);
                     RegisterGetUDSDescriptionFunction(appDomainID, g_getUDSDescriptionDelegate);
-                    RegisterGetContextNamesFunction(appDomainID, g_GetContextNamesDelegate);
+                    RegisterGetContextNamesFunction(appDomainID, g_getContextNamesDelegate);
                     RegisterGetUDSSweepNamesFunction(appDomainID, g_getUDSSweepNamesDelegate);
                     RegisterGetCategoryNamesFunction(appDomainID, g_getCategoryNamesDelegate);
                     RegisterComputeFunction(appDomainID, g_computeDelegate);
@@ -361,8 +361,8 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
             try
             {
                 IUDOPluginExtension script = PluginExtensionRegistrar.Instance.GetPluginExtensionThrow<IUDOPluginExtension>(extensionFilePath);
-                string uds_name = script.GetUDSName();
-                DllInterfacer.SetStringByToken(destToken, uds_name);
+                string udsName = script.GetUDSName();
+                DllInterfacer.SetStringByToken(destToken, udsName);
                 return true;
             }
             catch (Exception e)
@@ -410,9 +410,9 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
             {
                 IUDOPluginExtension script = PluginExtensionRegistrar.Instance.GetPluginExtensionThrow<IUDOPluginExtension>(extensionFilePath);
 
-                IEnumerable<string> uds_sweepNames = script.GetUDSSweepNames2(contextName);
+                IEnumerable<string> udsSweepNames = script.GetUDSSweepNames2(contextName);
 
-                string cBlockStr = MarshalUtil.ToCBlockString(uds_sweepNames);
+                string cBlockStr = MarshalUtil.ToCBlockString(udsSweepNames);
 
                 DllInterfacer.SetStringByToken(destToken, cBlockStr);
                 return true;
@@ -442,19 +442,19 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
             }
         }
 
-        private static bool GetDynamicProbesFuncImpl(string extensionFilePath, UInt64 cmdCtxtDspatchPtr, UInt64 destToken)
+        private static bool GetDynamicProbesFuncImpl(string extensionFilePath, UInt64 cmdCtxtDispatchPtr, UInt64 destToken)
         {
             try
             {
                 IUDOPluginExtension script = PluginExtensionRegistrar.Instance.GetPluginExtensionThrow<IUDOPluginExtension>(extensionFilePath);
 
-                using (var ctxt = UDOApiCallContext.ScopeContext(cmdCtxtDspatchPtr, script))
+                using (var ctxt = UDOApiCallContext.ScopeContext(cmdCtxtDispatchPtr, script))
                 {
                     List<UDSDynamicProbes> dynamicProbes = new List<UDSDynamicProbes>();
                     script.GetDynamicProbes(dynamicProbes);
 
-                    UDSDynamicProbeCollectionBlock params_block = new UDSDynamicProbeCollectionBlock(dynamicProbes);
-                    string xml = params_block.ToString();
+                    UDSDynamicProbeCollectionBlock paramsBlock = new UDSDynamicProbeCollectionBlock(dynamicProbes);
+                    string xml = paramsBlock.ToString();
 
                     DllInterfacer.SetStringByToken(destToken, xml);
                 }
@@ -468,23 +468,23 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
         }
 
 
-        private static bool GetInputUDSParamsFuncImpl(string extensionFilePath, UInt64 cmdCtxtDspatchPtr,
+        private static bool GetInputUDSParamsFuncImpl(string extensionFilePath, UInt64 cmdCtxtDispatchPtr,
             UInt64 UDSParamDestToken, UInt64 dynamicProbesSelectionToken)
         {
             try
             {
                 IUDOPluginExtension script = PluginExtensionRegistrar.Instance.GetPluginExtensionThrow<IUDOPluginExtension>(extensionFilePath);
                
-                using (var ctxt = UDOApiCallContext.ScopeContext(cmdCtxtDspatchPtr, script))
+                using (var ctxt = UDOApiCallContext.ScopeContext(cmdCtxtDispatchPtr, script))
                 {
-                    List<UDSProbeParams> uds_param = new List<UDSProbeParams>();
+                    List<UDSProbeParams> udsProbeParams = new List<UDSProbeParams>();
                     PropList solverSettings = new PropList();
 
                     List<UDSProbeParams> dynamicProbeSelection = new List<UDSProbeParams>();
-                    script.GetInputUDSParams(uds_param, solverSettings, dynamicProbeSelection);
+                    script.GetInputUDSParams(udsProbeParams, solverSettings, dynamicProbeSelection);
 
-                    UDSParamBlock params_block = new UDSParamBlock(uds_param, solverSettings);
-                    string xmlUDSParams = params_block.ToString();
+                    UDSParamBlock paramsBlock = new UDSParamBlock(udsProbeParams, solverSettings);
+                    string xmlUDSParams = paramsBlock.ToString();
 
                     UDSProbeCollectionBlock probeCollectionBlock = new UDSProbeCollectionBlock(dynamicProbeSelection);
                     string xmlDynamicProbeSelection = probeCollectionBlock.ToString();
@@ -501,24 +501,20 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
             }
         }
 
-        private static bool ComputeFuncImpl(string extensionFilePath, UInt64 cmdCtxtDspatchPtr, UInt64 inDataPtr,
+        private static bool ComputeFuncImpl(string extensionFilePath, UInt64 cmdCtxtDispatchPtr, UInt64 inDataPtr,
             UInt64 outDataPtr, string propListXML, UInt64 progressMonitorPtr)
         {
-            bool res = false;
-            
             try
             {
                 IUDOPluginExtension script = PluginExtensionRegistrar.Instance.GetPluginExtensionThrow<IUDOPluginExtension>(extensionFilePath);
 
-                using (var ctxt = UDOApiCallContext.ScopeContext(cmdCtxtDspatchPtr, script))
+                using (var ctxt = UDOApiCallContext.ScopeContext(cmdCtxtDispatchPtr, script))
                 {
                     UDSInputDataProxy inData = new UDSInputDataProxy(inDataPtr);
                     IUDSOutputData outData = new UDSOutputDataProxy(outDataPtr);
                     PropList infoExtra = xmlUtil.GetPropListFromXML(propListXML);
 
-                    res = script.Compute(inData, outData, infoExtra, new ProgressMonitorWrapper(progressMonitorPtr));
-
-                    return res;
+                    return script.Compute(inData, outData, infoExtra, new ProgressMonitorWrapper(progressMonitorPtr));
                 }
             }
             catch (Exception e)
@@ -540,8 +536,8 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
                     return false;
                 }
 
-                QuantityInfoBlock q_block = new QuantityInfoBlock(info);
-                string xml = q_block.ToString();
+                QuantityInfoBlock quantityInfoBlock = new QuantityInfoBlock(info);
+                string xml = quantityInfoBlock.ToString();
                 DllInterfacer.SetStringByToken(destToken, xml);
                 return true;
             }
@@ -571,7 +567,7 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
             }
         }
 
-        private static bool ValidateFuncImpl(string extensionFilePath, UInt64 cmdCtxtDspatchPtr,
+        private static bool ValidateFuncImpl(string extensionFilePath, UInt64 cmdCtxtDispatchPtr,
             ref bool isValid, UInt64 errorMessagesToken, string udsParamXML, string userSelectionForDynamicProbesXML)
         {
             isValid = false;
@@ -579,7 +575,7 @@ namespace Melmedex.Prireza.ModulePluginDotNet.UDO
             {
                 IUDOPluginExtension script = PluginExtensionRegistrar.Instance.GetPluginExtensionThrow<IUDOPluginExtension>(extensionFilePath);
                 
-                using (var ctxt = UDOApiCallContext.ScopeContext(cmdCtxtDspatchPtr, script))
+                using (var ctxt = UDOApiCallContext.ScopeContext(cmdCtxtDispatchPtr, script))
                 {
                     xmlUtil.GetUDSParamFromXml(udsParamXML, out List<UDSProbeParams> paramsFromDefinition, out PropList solverSettings);
                     xmlUtil.ProbeCollectionFromXML(userSelectionForDynamicProbesXML, out List<UDSProbeParams> dynamicProbeSelection);
