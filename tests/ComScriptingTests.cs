@@ -61,7 +61,7 @@ namespace Prireza.Tests
         public void PythonCallsHostMethodsWithArgumentsAndGetsValuesBack()
         {
             Assert.That(Eval("oDesktop.GetVersion()"), Is.EqualTo("2026.1 (stand-in)"));
-            _engine.Execute("p = oDesktop.NewProject()\nq = oDesktop.NewProject('Antenna')\nd = q.InsertDesign('HFSS', 'Horn')\n" +
+            _engine.Execute("p = oDesktop.NewProject()\nq = oDesktop.NewProject('Antenna')\nd = q.InsertDesign('Planar', 'Horn')\n" +
                             "d.SetVariableValue('w', '2.5mm')\nq.SetModified(False)");
             Assert.That(Eval("p.GetName()"), Is.EqualTo("Project1"));
             Assert.That(Eval("q.IsModified()"), Is.EqualTo(false));
@@ -78,7 +78,7 @@ namespace Prireza.Tests
         public void WrongArgumentsGiveTheCodesMessages()
         {
             _engine.Execute("p = oDesktop.NewProject()");
-            Assert.That(() => _engine.Execute("p.InsertDesign('HFSS')"),
+            Assert.That(() => _engine.Execute("p.InsertDesign('Planar')"),
                 Throws.InstanceOf<ScriptingException>().With.Message.Contains("InsertDesign(string designType, string designName) -> IDispatch expects at least 2 arguments. 1 arguments provided"));
             Assert.That(() => _engine.Execute("p.SetModified('maybe')"),
                 Throws.InstanceOf<ScriptingException>().With.Message.Contains("\"maybe\" for Parameter \"modified\" is not of expected type bool"));
@@ -92,7 +92,7 @@ namespace Prireza.Tests
         [Test]
         public void DictAndListArgumentsArePackedAsNestedVariantArrays()
         {
-            _engine.Execute("d = oDesktop.NewProject().InsertDesign('HFSS', 'D1')\n" +
+            _engine.Execute("d = oDesktop.NewProject().InsertDesign('Planar', 'D1')\n" +
                             "d.ChangeProperty({'NAME': 'AllTabs', 'Value#10': 'b', 'Value#1': 'a', 'Value#2': 'c', 'Inner': {'On': True}})\n" +
                             "last = d.GetLastChange()\n" +
                             "d.ChangeProperty(['NAME:Edit', 'Count:=', 3, ['NAME:Sub', 'x:=', '1mm']])");

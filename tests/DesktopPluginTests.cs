@@ -138,7 +138,7 @@ namespace Prireza.Tests
             string script = PluginCoreTests.TempFile("desktop.py",
                 "from Melmedex.Prireza.DesktopPlugin.Api import Desktop\n" +
                 "p = oDesktop.NewProject('Filter')\n" +
-                "d = p.InsertDesign('HFSS', 'Stub')\n" +
+                "d = p.InsertDesign('Planar', 'Stub')\n" +
                 "d.SetVariableValue('len', ScriptArgument)\n" +
                 "props = Desktop.GetEditorProperties('LocalVariables', 'Stub', '')\n" +
                 "ok = Desktop.RunScriptCommand('Set x = 1', '', Desktop.EScriptType.ST_VisualBasic)\n" +
