@@ -48,8 +48,8 @@ namespace Melmedex.Prireza.DesktopPlugin.COM
 		{
 			// Same pattern as the desktop lookup, but it asks the invoker for the application id
 			// within the same scope.
-			int pIDispHFSSApplication = PluginLanguageServicesInvoker.GetApplicationIDispatchID(scopeID);
-			return new ADispatchWrapper(scopeID, pIDispHFSSApplication, Melmedex.Prireza.CoreCOMScripting.Util.COMUtil.PInvokeProxyAPI);
+			int pIDispApplication = PluginLanguageServicesInvoker.GetApplicationIDispatchID(scopeID);
+			return new ADispatchWrapper(scopeID, pIDispApplication, Melmedex.Prireza.CoreCOMScripting.Util.COMUtil.PInvokeProxyAPI);
 		}
 	}
 }

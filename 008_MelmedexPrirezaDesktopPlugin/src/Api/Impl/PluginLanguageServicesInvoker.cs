@@ -63,7 +63,7 @@ namespace Melmedex.Prireza.DesktopPlugin.Api.Impl
                 string resString = "";
                 Action act = () =>
                 {
-                    resString = _GetApplicationName();
+                    resString = _getApplicationName();
                 };
 
                 if (!Melmedex.Prireza.CoreCOMScripting.Communication.CommandWndThreadHandler.ExecuteFunction(act))
@@ -147,7 +147,7 @@ namespace Melmedex.Prireza.DesktopPlugin.Api.Impl
                 return bret;
             }
 
-            private static string _GetApplicationName()
+            private static string _getApplicationName()
             {
                 ReturnValueCapturer capturer = new ReturnValueCapturer();
                 if (MarshalUtil.SupportUnicode)
