@@ -54,8 +54,8 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
       int index = 0;
       try
       {
-        FileInfo current_file = new FileInfo(scriptPath);
-        for (DirectoryInfo parent = current_file.Directory;
+        FileInfo currentFile = new FileInfo(scriptPath);
+        for (DirectoryInfo parent = currentFile.Directory;
           index < 100 && null != parent;
           parent = parent.Parent, index++)
         {
@@ -138,7 +138,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
-      private delegate bool GenerateFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 appCtxtDspatchPtr, UInt64 designCtxtDspatchPtr, [MarshalAs(UnmanagedType.LPWStr)] string uddInputsXML, UInt64 inputPtr, UInt64 inputHelperPtr, [MarshalAs(UnmanagedType.LPWStr)] string outputFile, [MarshalAs(UnmanagedType.LPWStr)] string propListXML, UInt64 progressMonitor);
+      private delegate bool GenerateFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 appCtxtDispatchPtr, UInt64 designCtxtDispatchPtr, [MarshalAs(UnmanagedType.LPWStr)] string uddInputsXML, UInt64 inputPtr, UInt64 inputHelperPtr, [MarshalAs(UnmanagedType.LPWStr)] string outputFile, [MarshalAs(UnmanagedType.LPWStr)] string propListXML, UInt64 progressMonitor);
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
@@ -146,7 +146,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
-      private delegate bool GetUDDInputParamsFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 appCtxtDspatchPtr, UInt64 designCtxtDspatchPtr, UInt64 inputHelperPtr, UInt64 destToken);
+      private delegate bool GetUDDInputParamsFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 appCtxtDispatchPtr, UInt64 designCtxtDispatchPtr, UInt64 inputHelperPtr, UInt64 destToken);
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
@@ -154,11 +154,11 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
-      private delegate bool HandleUDDEventsFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 appCtxtDspatchPtr, UInt64 designCtxtDspatchPtr, [MarshalAs(UnmanagedType.LPWStr)] string eventTagsXML);
+      private delegate bool HandleUDDEventsFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 appCtxtDispatchPtr, UInt64 designCtxtDispatchPtr, [MarshalAs(UnmanagedType.LPWStr)] string eventTagsXML);
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
-      private delegate bool SetupUDDInputParamsFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 appCtxtDspatchPtr, UInt64 designCtxtDspatchPtr, [MarshalAs(UnmanagedType.LPWStr)] string uddInputDefaultsXML, UInt64 inputHelperPtr, UInt64 destToken);
+      private delegate bool SetupUDDInputParamsFunc([MarshalAs(UnmanagedType.LPWStr)] string extensionFilePath, UInt64 appCtxtDispatchPtr, UInt64 designCtxtDispatchPtr, [MarshalAs(UnmanagedType.LPWStr)] string uddInputDefaultsXML, UInt64 inputHelperPtr, UInt64 destToken);
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
@@ -226,7 +226,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
-      private delegate bool GenerateFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 appCtxtDspatchPtr, UInt64 designCtxtDspatchPtr, [MarshalAs(UnmanagedType.LPStr)] string uddInputsXML, UInt64 inputPtr, UInt64 inputHelperPtr, [MarshalAs(UnmanagedType.LPStr)] string outputFile, [MarshalAs(UnmanagedType.LPStr)] string propListXML, UInt64 progressMonitor);
+      private delegate bool GenerateFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 appCtxtDispatchPtr, UInt64 designCtxtDispatchPtr, [MarshalAs(UnmanagedType.LPStr)] string uddInputsXML, UInt64 inputPtr, UInt64 inputHelperPtr, [MarshalAs(UnmanagedType.LPStr)] string outputFile, [MarshalAs(UnmanagedType.LPStr)] string propListXML, UInt64 progressMonitor);
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
@@ -234,7 +234,7 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
-      private delegate bool GetUDDInputParamsFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 appCtxtDspatchPtr, UInt64 designCtxtDspatchPtr, UInt64 inputHelperPtr, UInt64 destToken);
+      private delegate bool GetUDDInputParamsFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 appCtxtDispatchPtr, UInt64 designCtxtDispatchPtr, UInt64 inputHelperPtr, UInt64 destToken);
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
@@ -242,11 +242,11 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
-      private delegate bool HandleUDDEventsFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 appCtxtDspatchPtr, UInt64 designCtxtDspatchPtr, [MarshalAs(UnmanagedType.LPStr)] string eventTagsXML);
+      private delegate bool HandleUDDEventsFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 appCtxtDispatchPtr, UInt64 designCtxtDispatchPtr, [MarshalAs(UnmanagedType.LPStr)] string eventTagsXML);
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
-      private delegate bool SetupUDDInputParamsFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 appCtxtDspatchPtr, UInt64 designCtxtDspatchPtr, [MarshalAs(UnmanagedType.LPStr)] string uddInputDefaultsXML, UInt64 inputHelperPtr, UInt64 destToken);
+      private delegate bool SetupUDDInputParamsFunc([MarshalAs(UnmanagedType.LPStr)] string extensionFilePath, UInt64 appCtxtDispatchPtr, UInt64 designCtxtDispatchPtr, [MarshalAs(UnmanagedType.LPStr)] string uddInputDefaultsXML, UInt64 inputHelperPtr, UInt64 destToken);
 
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       [return: MarshalAs(UnmanagedType.U1)]
@@ -263,8 +263,8 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
       {
         IUDDPluginExtension udd = PluginExtensionRegistrar.Instance.GetPluginExtensionThrow<IUDDPluginExtension>(extensionFilePath);
 
-        string udd_name = udd.GetUDDName();
-        DllInterfacer.SetStringByToken(destToken, udd_name);
+        string uddName = udd.GetUDDName();
+        DllInterfacer.SetStringByToken(destToken, uddName);
 
         return true;
       }
@@ -281,8 +281,8 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
       {
         IUDDPluginExtension udd = PluginExtensionRegistrar.Instance.GetPluginExtensionThrow<IUDDPluginExtension>(extensionFilePath);
 
-        string udd_dscp = udd.GetUDDDescription();
-        DllInterfacer.SetStringByToken(destToken, udd_dscp);
+        string uddDescription = udd.GetUDDDescription();
+        DllInterfacer.SetStringByToken(destToken, uddDescription);
 
         return true;
       }
@@ -307,13 +307,13 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
       }
     }
 
-    private static bool GetUDDInputParamsFuncImpl(string extensionFilePath, UInt64 appCtxtDspatchPtr, UInt64 designCtxtDspatchPtr, UInt64 inputHelperPtr, UInt64 destToken)
+    private static bool GetUDDInputParamsFuncImpl(string extensionFilePath, UInt64 appCtxtDispatchPtr, UInt64 designCtxtDispatchPtr, UInt64 inputHelperPtr, UInt64 destToken)
     {
       try
       {
         IUDDPluginExtension udd = PluginExtensionRegistrar.Instance.GetPluginExtensionThrow<IUDDPluginExtension>(extensionFilePath);
 
-        using (UDDApiCallContext ctxt = UDDApiCallContext.ScopeContext(appCtxtDspatchPtr, designCtxtDspatchPtr, udd))
+        using (UDDApiCallContext ctxt = UDDApiCallContext.ScopeContext(appCtxtDispatchPtr, designCtxtDispatchPtr, udd))
         {
           UDDInputHelper helper = new UDDInputHelper(inputHelperPtr);
 
@@ -334,13 +334,13 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
       }
     }
 
-    private static bool SetupUDDInputParamsFuncImpl(string extensionFilePath, UInt64 appCtxtDspatchPtr, UInt64 designCtxtDspatchPtr, string uddInputDefaultsXML, UInt64 inputHelperPtr, UInt64 destToken)
+    private static bool SetupUDDInputParamsFuncImpl(string extensionFilePath, UInt64 appCtxtDispatchPtr, UInt64 designCtxtDispatchPtr, string uddInputDefaultsXML, UInt64 inputHelperPtr, UInt64 destToken)
     {
       try
       {
         IUDDPluginExtension udd = PluginExtensionRegistrar.Instance.GetPluginExtensionThrow<IUDDPluginExtension>(extensionFilePath);
 
-        using (UDDApiCallContext ctxt = UDDApiCallContext.ScopeContext(appCtxtDspatchPtr, designCtxtDspatchPtr, udd))
+        using (UDDApiCallContext ctxt = UDDApiCallContext.ScopeContext(appCtxtDispatchPtr, designCtxtDispatchPtr, udd))
         {
           UDDInputHelper helper = new UDDInputHelper(inputHelperPtr);
 
@@ -370,13 +370,13 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
       }
     }
 
-    private static bool GenerateFuncImpl(string extensionFilePath, UInt64 appCtxtDspatchPtr, UInt64 designCtxtDspatchPtr, string uddInputsXML, UInt64 inputPtr, UInt64 inputHelperPtr, string outputFile, string propListXML, UInt64 progressMonitorPtr)
+    private static bool GenerateFuncImpl(string extensionFilePath, UInt64 appCtxtDispatchPtr, UInt64 designCtxtDispatchPtr, string uddInputsXML, UInt64 inputPtr, UInt64 inputHelperPtr, string outputFile, string propListXML, UInt64 progressMonitorPtr)
     {
       try
       {
         IUDDPluginExtension udd = PluginExtensionRegistrar.Instance.GetPluginExtensionThrow<IUDDPluginExtension>(extensionFilePath);
 
-        using (UDDApiCallContext ctxt = UDDApiCallContext.ScopeContext(appCtxtDspatchPtr, designCtxtDspatchPtr, udd))
+        using (UDDApiCallContext ctxt = UDDApiCallContext.ScopeContext(appCtxtDispatchPtr, designCtxtDispatchPtr, udd))
         {
           UDDInputHelper helper = new UDDInputHelper(inputHelperPtr);
           udd.SetUDDInputHelper(helper);
@@ -404,13 +404,13 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
       }
     }
 
-    private static bool HandleUDDEventsFuncImpl(string extensionFilePath, UInt64 appCtxtDspatchPtr, UInt64 designCtxtDspatchPtr, string eventTagsXML)
+    private static bool HandleUDDEventsFuncImpl(string extensionFilePath, UInt64 appCtxtDispatchPtr, UInt64 designCtxtDispatchPtr, string eventTagsXML)
     {
       try
       {
         IUDDPluginExtension udd = PluginExtensionRegistrar.Instance.GetPluginExtensionThrow<IUDDPluginExtension>(extensionFilePath);
 
-        using (UDDApiCallContext ctxt = UDDApiCallContext.ScopeContext(appCtxtDspatchPtr, designCtxtDspatchPtr, udd))
+        using (UDDApiCallContext ctxt = UDDApiCallContext.ScopeContext(appCtxtDispatchPtr, designCtxtDispatchPtr, udd))
         {
           List<string> eventTags = MarshalUtil.XMLStringToList(eventTagsXML);
           udd.HandleUDDEvents(eventTags);

@@ -24,15 +24,15 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
              if (appctxDispatchPtr != 0)
              {
                  m_comAppScopeID = COMUtil.PInvokeProxyAPI.CreateNewCOMObjectScope();
-                 int appDSp = COMUtil.PInvokeProxyAPI.GetHandleForIDispatch(m_comAppScopeID, appctxDispatchPtr, true);
-                 m_uddExt.SetAppContext(new ADispatchWrapper(m_comAppScopeID, appDSp, COMUtil.PInvokeProxyAPI));
+                 int appDispatchID = COMUtil.PInvokeProxyAPI.GetHandleForIDispatch(m_comAppScopeID, appctxDispatchPtr, true);
+                 m_uddExt.SetAppContext(new ADispatchWrapper(m_comAppScopeID, appDispatchID, COMUtil.PInvokeProxyAPI));
              }
 
              if (designctxDispatchPtr != 0)
              {
                  m_comDesignScopeID = COMUtil.PInvokeProxyAPI.CreateNewCOMObjectScope();
-                 int designDSp = COMUtil.PInvokeProxyAPI.GetHandleForIDispatch(m_comDesignScopeID, designctxDispatchPtr, true);
-                 m_uddExt.SetDesignContext(new ADispatchWrapper(m_comDesignScopeID, designDSp, COMUtil.PInvokeProxyAPI));
+                 int designDispatchID = COMUtil.PInvokeProxyAPI.GetHandleForIDispatch(m_comDesignScopeID, designctxDispatchPtr, true);
+                 m_uddExt.SetDesignContext(new ADispatchWrapper(m_comDesignScopeID, designDispatchID, COMUtil.PInvokeProxyAPI));
              }
          }
 

@@ -84,10 +84,10 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
                 ITextProperty textProp = propList.GetTextProperty("Fop Executable (Pdf)");
                 if (textProp != null)
                 {
-                    string temp = textProp.Text;
-                    if (System.IO.File.Exists(temp))
+                    string fopPath = textProp.Text;
+                    if (System.IO.File.Exists(fopPath))
                     {
-                        m_FopExe = temp;
+                        m_FopExe = fopPath;
                     }
                 }
             }

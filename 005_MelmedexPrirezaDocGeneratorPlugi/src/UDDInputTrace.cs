@@ -110,18 +110,18 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             ReturnValueCapturer yDataReturnValue = new ReturnValueCapturer();
             if (CoreDotNet.Util.MarshalUtil.SupportUnicode)
             {
-                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue = xDataReturnValue.SetString;
-                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue1 = yDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue xDataSetter = xDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue yDataSetter = yDataReturnValue.SetString;
                 UnicodeApi.IUDDInput_GetTextData(m_inputObjPtr,
-                    setUnicodeStringReturnValue, setUnicodeStringReturnValue1,
+                    xDataSetter, yDataSetter,
                     Name());
             }
             else
             {
-                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue = xDataReturnValue.SetString;
-                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue1 = yDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue xDataSetter = xDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue yDataSetter = yDataReturnValue.SetString;
                 AsciiApi.IUDDInput_GetTextData(m_inputObjPtr,
-                    setAsciiStringReturnValue, setAsciiStringReturnValue1,
+                    xDataSetter, yDataSetter,
                     Name());
             }
             if (xDataReturnValue.StringReturnValue == null ||
@@ -139,18 +139,18 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
             string variationStr = UDDXmlUtil.StringStringDictionaryToCBlockString(variation);
             if (CoreDotNet.Util.MarshalUtil.SupportUnicode)
             {
-                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue = xDataReturnValue.SetString;
-                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue setUnicodeStringReturnValue1 = yDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue xDataSetter = xDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetUnicodeStringReturnValue yDataSetter = yDataReturnValue.SetString;
                 UnicodeApi.IUDDInput_GetTextDataByVariation(m_inputObjPtr,
-                    setUnicodeStringReturnValue, setUnicodeStringReturnValue1,
+                    xDataSetter, yDataSetter,
                     Name(), variationStr);
             }
             else
             {
-                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue = xDataReturnValue.SetString;
-                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue setAsciiStringReturnValue1 = yDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue xDataSetter = xDataReturnValue.SetString;
+                CoreDotNet.Util.MarshalUtil.SetAsciiStringReturnValue yDataSetter = yDataReturnValue.SetString;
                 AsciiApi.IUDDInput_GetTextDataByVariation(m_inputObjPtr,
-                    setAsciiStringReturnValue, setAsciiStringReturnValue1,
+                    xDataSetter, yDataSetter,
                     Name(), variationStr);
             }
             if (xDataReturnValue.StringReturnValue == null ||

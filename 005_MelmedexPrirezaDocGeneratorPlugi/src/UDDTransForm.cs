@@ -153,13 +153,13 @@ namespace Melmedex.Prireza.DocGeneratorPluginDotNet.DocGenerator
 
             string logFile = Path.Combine(Path.GetDirectoryName(foFile), "fop.log");
             Environment.SetEnvironmentVariable("FOP_OPTS","-Xmx1000m");
-            string args1 = "-fo \"" + foFile + "\" -pdf \"" + pdfFile + "\" > \"" + logFile + "\" 2>&1";
+            string fopArgs = "-fo \"" + foFile + "\" -pdf \"" + pdfFile + "\" > \"" + logFile + "\" 2>&1";
             if (IsLinux)
             {
-                args1 = "-fo \"" + foFile + "\" -pdf \"" + pdfFile + "\"";
+                fopArgs = "-fo \"" + foFile + "\" -pdf \"" + pdfFile + "\"";
             }
-            int pResult = RunExternalProc(fopExe, args1);
-            if (pResult == 0)
+            int exitCode = RunExternalProc(fopExe, fopArgs);
+            if (exitCode == 0)
             {
                 File.Delete(foFile);
                 File.Delete(logFile);
