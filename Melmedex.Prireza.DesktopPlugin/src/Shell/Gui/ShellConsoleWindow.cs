@@ -55,8 +55,7 @@ namespace Melmedex.Prireza.DesktopPlugin.Shell.Gui
 			width = (int)(screenBounds.Width * 0.5);
 			height = (int)(primaryScreen.Bounds.Height * 0.5);
 			//take 50% of screen width & height as default size
-			System.Drawing.Size sz = new Size(width, height);
-			return sz;
+			return new Size(width, height);
 		}
 		private void OnShellExit(Object sender, ShellExitEventArgs args)
 		{
