@@ -583,8 +583,7 @@ namespace com.melmedex.ingress.connector
 
             Variant response = this.ExecuteOperation(GET_SERVER_VERSION, args);
 
-            string retval = response != null && response.Value != null ? response.GetString() : null;
-            return retval;
+            return response != null && response.Value != null ? response.GetString() : null;
         }
 
         public List<string> GetWorkspaces()
@@ -595,8 +594,7 @@ namespace com.melmedex.ingress.connector
 
             Variant response = this.ExecuteOperation(GET_WORKSPACES, args);
 
-            List<string> retval = response != null && response.Value != null ? response.GetStringList() : new List<string>();
-            return retval;
+            return response != null && response.Value != null ? response.GetStringList() : new List<string>();
         }
 
         public List<Reference> GetListing(string path, List<string> allowedExtensions)

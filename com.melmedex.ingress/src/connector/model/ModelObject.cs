@@ -184,8 +184,7 @@ namespace com.melmedex.ingress.connector.model {
         }
 
         public static ModelSpec CreateSpec(ModelSpecData serializableModel) {
-            ModelSpec v = ModelSpec.CreateSpec(serializableModel);
-            return v;
+            return ModelSpec.CreateSpec(serializableModel);
         }
 
         public void SetContainer(Boolean container) {
